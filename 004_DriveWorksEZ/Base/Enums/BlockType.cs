@@ -1,0 +1,9 @@
+namespace DriveWorksEZ.Base.Enums
+{
+	public enum BlockType
+	{
+		Input,
+		Oper,
+		Output
+	}
+}

@@ -1,0 +1,8 @@
+namespace DriveWorksEZ.Base
+{
+	public enum SpecialConnectionType
+	{
+		Subroutine,
+		TemporaryRegister
+	}
+}

@@ -13,7 +13,6 @@ using DriveWorksEZ.Base;
 using DriveWorksEZ.Base.CustomExceptions;
 using DriveWorksEZ.Base.Serialize;
 using DriveWorksEZ.Enums;
-using DriveWorksEZ.UIHelperClasses;
 using Enums = DriveWorksEZ.Base.Enums;
 
 namespace DriveState.Engine
@@ -344,11 +343,11 @@ namespace DriveState.Engine
                 if (DriveModel == null)
                     ConnectionOpenFailedEvent?.Invoke(this, null);
                 else if (DriveModel.ProductCode != ProductCode)
-                    Notify(NotificationPopupType.WrongProduct);
+                    Notify(NotificationPopupType.ConnectionDriveModelMismatch);
                 else if (DriveModel.DwezPlatform > Platform && !connectWithoutProject)
-                    Notify(NotificationPopupType.WrongPlatform);
+                    Notify(NotificationPopupType.ConnectionPlatformMismatch);
                 else if (DriveModel.DatabaseName != null)
-                    Notify(NotificationPopupType.DriveUnsupported);
+                    Notify(NotificationPopupType.DriveCommunicationNotSupported);
                 else
                     ConnectionOpenFailedEvent?.Invoke(this, null);
                 CommunicationEngine.Disconnect();
@@ -455,7 +454,7 @@ namespace DriveState.Engine
 
         public void AbortDownload()
         {
-            Notify(NotificationPopupType.DownloadAbortedFirmwareRunning);
+            Notify(NotificationPopupType.DownloadAborted);
             MonitoringModeEnabled = true;
             driveState = DriveState.Idle;
         }
@@ -608,14 +607,14 @@ namespace DriveState.Engine
             {
                 if (WriteParameterValue(StatusRegisters["DWEZEN"], false, DriveModel.EnableValue, true) != WriteParameterResult.Success)
                 {
-                    Notify(NotificationPopupType.WriteDwezEnableFailed);
+                    Notify(NotificationPopupType.DwezEnableFailed);
                     return false;
                 }
                 return true;
             }
             catch (Exception)
             {
-                Notify(NotificationPopupType.WriteDwezEnableFailed);
+                Notify(NotificationPopupType.DwezEnableFailed);
                 return false;
             }
         }
@@ -933,7 +932,7 @@ namespace DriveState.Engine
 
                 if (!programDisabled)
                 {
-                    Notify(NotificationPopupType.DisableDwezFailed);
+                    Notify(NotificationPopupType.DwezDisableFailed);
                     return DownloadResult.DisableDeviceFailed;
                 }
             }
@@ -987,7 +986,7 @@ namespace DriveState.Engine
 
             if (!WriteConnectionParameters(option == DownloadOption.All))
             {
-                NotifyDownloadInternal(NotificationPopupType.ConParamWriteFailed);
+                NotifyDownloadInternal(NotificationPopupType.ConnectionParametersWriteFailed);
                 return DownloadResult.ConnectionParamError;
             }
 
@@ -997,13 +996,13 @@ namespace DriveState.Engine
             // Write the new program to the drive
             if (!WriteProgramId())
             {
-                NotifyDownloadInternal(NotificationPopupType.WriteProgIdFailed);
+                NotifyDownloadInternal(NotificationPopupType.ProgramIdWriteFailed);
                 return DownloadResult.WriteFailed;
             }
 
             if (!WriteUserIdAndCustNo())
             {
-                NotifyDownloadInternal(NotificationPopupType.WriteUserIdCustNoFailed);
+                NotifyDownloadInternal(NotificationPopupType.UserIdWriteFailed);
                 return DownloadResult.WriteUserIdCustNoFailed;
             }
 
@@ -1015,20 +1014,20 @@ namespace DriveState.Engine
 
             if (DriveModel.IsScantimeEnabled && !WriteScanTime())
             {
-                NotifyDownloadInternal(NotificationPopupType.WriteScanTimeFailed);
+                NotifyDownloadInternal(NotificationPopupType.ScanTimeWriteFailed);
                 return DownloadResult.WriteScanTimeFailed;
             }
 
             if (!WriteCompileMd5())
             {
-                NotifyDownloadInternal(NotificationPopupType.WriteCompileFailed);
+                NotifyDownloadInternal(NotificationPopupType.MD5WriteFailed);
                 return DownloadResult.WriteCompileFailed;
             }
 
             // Save all changes by performing a ROM-ENTER
             if (!WriteEnterCommand(Enums.WriteEnterDelay.Delay5000Ms))
             {
-                NotifyDownloadInternal(NotificationPopupType.ConnectionParamSaveFailed);
+                NotifyDownloadInternal(NotificationPopupType.EnterCommandWriteFailed);
                 return DownloadResult.ParamSaveError;
             }
 

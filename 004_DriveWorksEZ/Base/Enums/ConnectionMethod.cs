@@ -1,0 +1,10 @@
+namespace DriveWorksEZ.Base
+{
+	public enum ConnectionMethod
+	{
+		None,
+		Ethernet,
+		USB,
+		Simulation
+	}
+}

@@ -1,0 +1,12 @@
+namespace DriveWorksEZ.Enums
+{
+	public enum DownloadOption
+	{
+		All,
+		ControlHeaderOnly,
+		ConnectionHeaderOnly,
+		ParametersOnly,
+		ControlAndConnectionHeader,
+		UploadOnly
+	}
+}

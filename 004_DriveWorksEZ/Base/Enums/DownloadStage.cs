@@ -1,0 +1,12 @@
+namespace DriveWorksEZ.Enums
+{
+	public enum DownloadStage
+	{
+		Verifying,
+		DeleteProgram,
+		Parameters,
+		Upload,
+		Connector,
+		Program
+	}
+}

@@ -1,0 +1,10 @@
+namespace DriveWorksEZ.Base
+{
+	public enum DriveState
+	{
+		Uninitialized,
+		Offline,
+		Idle,
+		MonitoringDrive
+	}
+}

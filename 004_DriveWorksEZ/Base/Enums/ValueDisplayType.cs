@@ -1,0 +1,9 @@
+namespace DriveWorksEZ.Base
+{
+	public enum ValueDisplayType
+	{
+		Decimal,
+		Signed,
+		Hexadecimal
+	}
+}

@@ -1,0 +1,10 @@
+namespace DriveWorksEZ.Enums
+{
+	public enum WriteParameterResult
+	{
+		Success,
+		WriteFailed,
+		RomEnterError,
+		DriveMd5Mismatch
+	}
+}

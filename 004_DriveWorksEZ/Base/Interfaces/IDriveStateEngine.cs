@@ -48,6 +48,8 @@ namespace DriveWorksEZ.Base
 
 		ConnectResult VerifyConnection(List<string> allUsers, bool connectWithoutProject = false);
 
+		DriveModel GetDriveModel();
+
 		int GetDrivePlatform();
 
 		int RetrieveDwezPlatformFromDrive();

@@ -199,6 +199,8 @@ namespace Compilation.Engine
 
 			var decompilationEngine = new DecompilationEngine(referenceBlocks, availableSubroutines, subRoutineRegisters, temporaryRegisters);
 			decompilationEngine.SetupConnections(connectors);
+			decompilationEngine.ProgressChanged += (sender, progress) => UploadProgressChanged?.Invoke(this, progress);
+			UploadDescriptionChanged?.Invoke(this, UploadStage.Decompile);
 
 			return decompilationEngine.Decompile();
 		}
@@ -379,8 +381,9 @@ namespace Compilation.Engine
 		{
 			var result = new List<CompiledConnector>();
 
-			// Processing chains will not be done in standard situations.
-			if ((perspectiveBlock.Type != BlockType.Output) || perspectiveBlock.InputPorts.Any(p => p.IsProcessed == false))
+			// A block whose output is already compiled, reached again through another of its sources, and an output
+			// block with all inputs filled, are not processed again.
+			if (!perspectiveBlock.IsProcessed && ((perspectiveBlock.Type != BlockType.Output) || perspectiveBlock.InputPorts.Any(p => p.IsProcessed == false)))
 			{
 				// Processing has naturally led to the opportunity for a Co-routine connection
 				if ((perspectiveBlock.InputPorts == null) || perspectiveBlock.InputPorts.All(p => p.IsProcessed == true))

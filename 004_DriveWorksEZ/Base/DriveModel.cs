@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using DriveWorksEZ.Base.Data;
+
 namespace DriveWorksEZ.Base
 {
 	/// <summary>
@@ -24,5 +27,28 @@ namespace DriveWorksEZ.Base
 		public bool IsScantimeEnabled { get; set; }
 
 		public uint ChecksumLength { get; set; }
+
+		/// <summary>
+		/// The parameter file (in the drive model's folder) the parameter engine loads.
+		/// </summary>
+		public string ParameterDllName { get; set; }
+
+		public string ParameterSimulationDllName { get; set; }
+
+		public List<ConnectionMethodInfo> ConnectionMethods { get; set; } = new List<ConnectionMethodInfo>();
+
+		public int MaxStdConnections { get; set; }
+
+		public int MaxProConnections { get; set; }
+
+		/// <summary>
+		/// Milliseconds per simulation step.
+		/// </summary>
+		public int SimulationInterval { get; set; }
+
+		/// <summary>
+		/// The full path of the model's help file.
+		/// </summary>
+		public string HelpFile { get; set; }
 	}
 }

@@ -27,5 +27,10 @@ namespace DriveWorksEZ.Base
 		{
 			return CurrentValue >= MinValue && CurrentValue <= MaxValue;
 		}
+
+		public ParameterInfo Clone()
+		{
+			return (ParameterInfo)MemberwiseClone();
+		}
 	}
 }

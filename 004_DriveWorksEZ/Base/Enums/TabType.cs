@@ -1,0 +1,8 @@
+namespace DriveWorksEZ.Base
+{
+	public enum TabType
+	{
+		Standard,
+		Subroutine
+	}
+}

@@ -15,6 +15,6 @@ namespace DriveWorksEZ.Base
 
 		PointF Position { get; }
 
-		IEnumerable<IPort> Ports { get; }
+		IEnumerable<IPort> Ports { get; set; }
 	}
 }

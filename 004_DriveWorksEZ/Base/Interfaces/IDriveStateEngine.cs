@@ -50,6 +50,8 @@ namespace DriveWorksEZ.Base
 
 		int GetDrivePlatform();
 
+		DriveModel GetDriveModel();
+
 		int RetrieveDwezPlatformFromDrive();
 
 		bool Disconnect();

@@ -233,7 +233,7 @@ namespace DriveWorksEZ.Popups
             if (!string.IsNullOrEmpty(combinedPath) && System.IO.File.Exists(combinedPath))
             {
                 if (System.Windows.Forms.MessageBox.Show(string.Format(Utilities.CultureManager.GetLocalizedString("CreateProject_Overwrite_Text"), combinedPath),
-                    Utilities.CultureManager.GetLocalizedString("CreateProject_Overwrite_Caption"), System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.No)
+                    Utilities.CultureManager.GetLocalizedString("CreateProject_Overwrite_Question"), System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.No)
                 {
                     return;
                 }

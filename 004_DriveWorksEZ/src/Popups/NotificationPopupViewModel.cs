@@ -1,7 +1,6 @@
 using DmcLib.Wpf.Commands;
 using DriveWorksEZ.Base;
 using DriveWorksEZ.Core;
-using DriveWorksEZ.UIHelperClasses;
 using DriveWorksEZ.Utilities;
 using System;
 using System.ComponentModel.Composition;
@@ -395,7 +394,7 @@ namespace DriveWorksEZ.Popups
                 case NotificationPopupType.DwezEnableFailed:
                     OneButtonPopup(CultureManager.GetLocalizedString("Notify_Header_DwezEnableFailed"),
                                    CultureManager.GetLocalizedString("Notify_Body_DwezEnableFailed"),
-                                   CultureManager.GetLocalizedString("GeneralText_Ok"), RespondOK);
+                                   CultureManager.GetLocalizedString("GeneralText_OK"), RespondOK);
                     break;
 
                 #endregion

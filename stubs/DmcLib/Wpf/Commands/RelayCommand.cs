@@ -1,0 +1,37 @@
+// Stand-in for the maker's general library (DmcLib): only the members the program calls.
+using System;
+using System.Windows.Input;
+
+namespace DmcLib.Wpf.Commands
+{
+	/// <summary>
+	/// A command that runs a delegate; WPF asks it again whether it can run whenever input changes.
+	/// </summary>
+	public class RelayCommand : ICommand
+	{
+		private readonly Action<object> execute;
+		private readonly Predicate<object> canExecute;
+
+		public RelayCommand(Action<object> execute, Predicate<object> canExecute = null)
+		{
+			this.execute = execute;
+			this.canExecute = canExecute;
+		}
+
+		public event EventHandler CanExecuteChanged
+		{
+			add { CommandManager.RequerySuggested += value; }
+			remove { CommandManager.RequerySuggested -= value; }
+		}
+
+		public bool CanExecute(object parameter)
+		{
+			return canExecute == null || canExecute(parameter);
+		}
+
+		public void Execute(object parameter)
+		{
+			execute(parameter);
+		}
+	}
+}

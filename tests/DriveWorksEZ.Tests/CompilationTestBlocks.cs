@@ -1,4 +1,5 @@
 using DriveWorksEZ.Base;
+using DriveWorksEZ.Base.Data;
 using System.Collections.Generic;
 using System.Drawing;
 
@@ -13,6 +14,25 @@ namespace DriveWorksEZ.Tests
 	public record TestBlock(int Id, int Number, string DisplayName, bool UseOnce, IEnumerable<IPort> Ports) : IBlock
 	{
 		public PointF Position => new PointF(0, Number);
+		public IEnumerable<IPort> Ports { get; set; } = Ports;
+		public int BlockOrder => 0;
+		public int BlockTabId => 0;
+		public int BlockSubTabId => 0;
+		public string Description => DisplayName;
+		public string DetailedDescription => DisplayName;
+		public string GraphicOneTextLineOne => DisplayName;
+		public string GraphicOneTextLineTwo => null;
+		public string HexColor => null;
+		public string Image => null;
+		public string HelpFileLink => null;
+		public bool IsCommentSynced => false;
+		public int BlockPairGroupId => 0;
+		public bool RequiresProMode => false;
+		public bool SimulatedInputEnabled => false;
+		public IEnumerable<string> ParameterIds => new string[0];
+		public Dictionary<string, ushort> HiddenParameterIdsAndValues => new Dictionary<string, ushort>();
+		public IEnumerable<BitParameterInfo> BitParameters => new BitParameterInfo[0];
+		public Dictionary<string, int> AnalogOutputParameterIdsAndValues => new Dictionary<string, int>();
 	}
 
 	public record TestLink(IBlock SourceBlock, IPort SourcePort, IBlock TargetBlock, IPort TargetPort) : IBlockLink

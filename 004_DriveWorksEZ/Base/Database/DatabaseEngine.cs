@@ -21,7 +21,7 @@ namespace Database.Engine
 
 		private string driveModelDirectory;
 
-		private List<DatabaseBlock> blocks;
+		private List<IBlock> blocks;
 
 		public IEnumerable<string> GetAvailableDatabases(string directory)
 		{
@@ -59,7 +59,7 @@ namespace Database.Engine
 			database = loaded;
 			this.driveModel = loaded.DriveModel;
 			driveModelDirectory = modelDirectory;
-			blocks = loaded.Blocks.Where(b => b.MinPlatform <= platformNumber).ToList();
+			blocks = loaded.Blocks.Where(b => b.MinPlatform <= platformNumber).ToList<IBlock>();
 			return true;
 		}
 
@@ -86,7 +86,7 @@ namespace Database.Engine
 			return database.StatusParameterNames;
 		}
 
-		public IEnumerable<DatabaseBlock> GetBlocks()
+		public IEnumerable<IBlock> GetBlocks()
 		{
 			return blocks;
 		}

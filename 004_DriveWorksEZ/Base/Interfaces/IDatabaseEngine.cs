@@ -37,7 +37,7 @@ namespace DriveWorksEZ.Base
 		/// </summary>
 		IEnumerable<KeyValuePair<string, string>> GetStatusParameterNames();
 
-		IEnumerable<DatabaseBlock> GetBlocks();
+		IEnumerable<IBlock> GetBlocks();
 
 		IEnumerable<IBlockTab> GetBlockTabs();
 

@@ -2,7 +2,6 @@ using Communication.Engine;
 using DriveWorksEZ.Base;
 using DriveWorksEZ.Base.CustomExceptions;
 using DriveWorksEZ.Base.Enums;
-using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
@@ -15,14 +14,6 @@ namespace DriveWorksEZ.Tests
 {
 	public class CommunicationEngineTests
 	{
-		/// <summary>
-		/// Parameter registers of the test drive model; a parameter's monitor register lies 0x100 above it.
-		/// </summary>
-		private static readonly Dictionary<string, int> Registers = new Dictionary<string, int>
-		{
-			["PRODCODE"] = 0x0500, ["DRVSTAT"] = 0x0020, ["DRVCPULOAD"] = 0x0021, ["DWEZPLTFRM"] = 0x0022
-		};
-
 		[Fact]
 		public void ModbusFrames_MatchKnownFrames()
 		{
@@ -39,27 +30,35 @@ namespace DriveWorksEZ.Tests
 		[Fact]
 		public void Simulation_DriveAnswersItsStatusAndReadsBackWrites()
 		{
-			var container = new CompositionContainer(new TypeCatalog(typeof(CommunicationEngine), typeof(TestDatabaseEngine), typeof(TestParameterEngine)));
+			// Composed the way the program composes the engines, over the shipped drive-model data.
+			using var container = new CompositionContainer(new AssemblyCatalog(typeof(ICommunicationEngine).Assembly));
+			var database = container.GetExportedValue<IDatabaseEngine>();
+			var parameters = container.GetExportedValue<IParameterEngine>();
+			Assert.True(database.Initialize(Directories.GetAppDriveModelsDirectoryPath(), "PX500", "2"));
+			Assert.True(parameters.Initialize(database.GetDriveModelDirectory(), database.GetDriveModelInfo().ParameterDllName));
+			var status = database.GetStatusParameterNames().ToDictionary(p => p.Key, p => p.Value);
 			var engine = container.GetExportedValue<ICommunicationEngine>();
 			Assert.Equal(CommunicationInitializeResult.SUCCESS, engine.Initialize(new ConnectionInitializationProperties { ConnectionMethod = ConnectionMethod.Simulation }));
 			Assert.True(engine.IsSimulationActive);
 			Assert.True(engine.Connect(new ConnectionInfo(null, 1, 1000)));
 
-			Assert.True(engine.GetRegisterValue(0x0120, false, out var status, false));
-			Assert.Equal(1 << 5, status & (1 << 5));
-			Assert.True(engine.GetRegisterValue(0x0121, false, out var cpuLoad, false));
+			Assert.True(engine.GetRegisterValue(parameters.GetMonitorParameterRegister(status["DRVSTAT"]), false, out var driveStatus, false));
+			Assert.Equal(1 << 5, driveStatus & (1 << 5));
+			Assert.True(engine.GetRegisterValue(parameters.GetMonitorParameterRegister(status["DRVCPULOAD"]), false, out var cpuLoad, false));
 			Assert.NotEqual(0, cpuLoad);
-			Assert.True(engine.GetRegisterValue(0x0122, false, out var platform, false));
-			Assert.Equal(3, platform);
-			Assert.True(engine.GetContinuousRegisterValues(0x0500, false, 2, out var productCode));
-			Assert.Equal("EZ42", Encoding.ASCII.GetString(productCode));
+			Assert.True(engine.GetRegisterValue(parameters.GetMonitorParameterRegister(status["DWEZPLTFRM"]), false, out var platform, false));
+			Assert.Equal(2, platform);
+			Assert.True(engine.GetContinuousRegisterValues(int.Parse(status["PRODCODE"]), false, 3, out var productCode));
+			Assert.Equal("PX0500", Encoding.ASCII.GetString(productCode));
 
-			Assert.True(engine.SetParameterValue(new ParameterInfo { RegisterNumber = 0x0300 }, false, 0xA55A));
-			Assert.True(engine.GetRegisterValue(0x0300, false, out var written, false));
-			Assert.Equal(0xA55A, written);
+			var accel = parameters.GetParameterInfo("C1-01");
+			Assert.True(engine.SetParameterValue(accel, false, 250));
+			Assert.True(engine.GetParameterValue(accel, false, out var written));
+			Assert.Equal(250, written);
 			var checksum = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
-			Assert.True(engine.SetContinuousRegisterValues(0x0310, true, checksum));
-			Assert.True(engine.GetContinuousRegisterValues(0x0310, true, 4, out var readBack));
+			var checksumRegister = parameters.GetParameterInfo(status["CHKSUM"]).RegisterNumber;
+			Assert.True(engine.SetContinuousRegisterValues(checksumRegister, true, checksum));
+			Assert.True(engine.GetContinuousRegisterValues(checksumRegister, true, 4, out var readBack));
 			Assert.Equal(checksum, readBack);
 
 			engine.Deinitialize();
@@ -87,26 +86,6 @@ namespace DriveWorksEZ.Tests
 			{
 				listener.Stop();
 			}
-		}
-
-		private class TestDatabaseEngine : IDatabaseEngine
-		{
-			public bool Initialize(string directory, string driveModel, string platform) => true;
-
-			public DriveModel GetDriveModelInfo() => new DriveModel { ProductCode = "EZ42", ProductCodeLength = 2, DwezPlatform = 3 };
-
-			public IEnumerable<KeyValuePair<string, string>> GetStatusParameterNames() => Registers.Keys.ToDictionary(k => k, k => k);
-
-			public IEnumerable<string> GetConnectionParameterIds() => new string[0];
-		}
-
-		private class TestParameterEngine : IParameterEngine
-		{
-			public ParameterInfo GetParameterInfo(string parameterName) => new ParameterInfo { Name = parameterName, RegisterNumber = Registers[parameterName] };
-
-			public int GetMonitorParameterRegister(string parameterName) => Registers[parameterName] + 0x100;
-
-			public bool SetParameterValue(string parameterName, int value) => false;
 		}
 	}
 }

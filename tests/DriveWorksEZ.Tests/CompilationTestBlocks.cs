@@ -13,6 +13,8 @@ namespace DriveWorksEZ.Tests
 	public record TestBlock(int Id, int Number, string DisplayName, bool UseOnce, IEnumerable<IPort> Ports) : IBlock
 	{
 		public PointF Position => new PointF(0, Number);
+
+		public IEnumerable<IPort> Ports { get; set; } = Ports;
 	}
 
 	public record TestLink(IBlock SourceBlock, IPort SourcePort, IBlock TargetBlock, IPort TargetPort) : IBlockLink

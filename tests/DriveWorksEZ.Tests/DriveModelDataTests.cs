@@ -141,9 +141,9 @@ namespace DriveWorksEZ.Tests
 			var compiler = new CompilationEngine();
 			compiler.Initialize(database.GetBlocks(), database.GetSpecialConnections(), database.GetConnectionParameterIds());
 			// Terminal S1 -> NOT -> relay M1.
-			var input = Place(1, 1);
-			var not = Place(11, 2);
-			var output = Place(20, 3);
+			var input = Place(database, 1, 1);
+			var not = Place(database, 11, 2);
+			var output = Place(database, 20, 3);
 			var links = new List<IBlockLink> { new Link(input, 1, not, 1), new Link(not, 2, output, 1) };
 			var groups = new List<BlockGroup> { new BlockGroup(1, false, new[] { input, not, output }, links) };
 
@@ -162,13 +162,13 @@ namespace DriveWorksEZ.Tests
 			Assert.Equal(Enumerable.Range(registers[0], 5), registers);
 		}
 
-		private IBlock Place(int templateId, int number)
+		internal static IBlock Place(IDatabaseEngine database, int templateId, int number)
 		{
 			var template = (DatabaseBlock)database.GetBlocks().Single(b => b.Id == templateId);
 			return new DatabaseBlock { Id = template.Id, Number = number, DisplayName = template.DisplayName, UseOnce = template.UseOnce, Position = new PointF(100 * number, 100), Ports = template.Ports };
 		}
 
-		private class Link : IBlockLink
+		internal class Link : IBlockLink
 		{
 			public Link(IBlock source, int sourcePortId, IBlock target, int targetPortId)
 			{

@@ -2,7 +2,7 @@ namespace DriveWorksEZ.Base.Enums
 {
 	public enum WriteEnterDelay
 	{
-		Delay2000Ms,
-		Delay5000Ms
+		Delay2000Ms = 2000,
+		Delay5000Ms = 5000
 	}
 }

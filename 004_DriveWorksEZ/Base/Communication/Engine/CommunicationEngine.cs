@@ -43,14 +43,6 @@ namespace Communication.Engine
 		public bool IsSimulationActive => simulatedDrive != null;
 
 		/// <summary>
-		/// The view model marks a chosen simulation as Simulation in one place and as None in others.
-		/// </summary>
-		private static bool IsSimulation(ConnectionMethod method)
-		{
-			return method == ConnectionMethod.Simulation || method == ConnectionMethod.None;
-		}
-
-		/// <summary>
 		/// Starts the simulated drive for a simulation; the drive model must be loaded in the database and parameter
 		/// engines.
 		/// </summary>
@@ -58,7 +50,7 @@ namespace Communication.Engine
 		{
 			Deinitialize();
 			properties = connectionProperties;
-			if (IsSimulation(connectionProperties.ConnectionMethod))
+			if (connectionProperties.ConnectionMethod == ConnectionMethod.Simulation)
 			{
 				try
 				{

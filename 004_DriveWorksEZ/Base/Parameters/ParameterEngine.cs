@@ -5,7 +5,7 @@ using System.Text.Json;
 using DriveWorksEZ.Base;
 using DriveWorksEZ.Base.Data;
 
-namespace Parameter.Engine
+namespace Parameters.Engine
 {
 	/// <summary>
 	/// Holds the parameters of the loaded drive model, read from its parameter file, with the values the project gives

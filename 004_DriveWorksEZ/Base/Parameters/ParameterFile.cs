@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using DriveWorksEZ.Base;
 
-namespace Parameter.Engine
+namespace Parameters.Engine
 {
 	/// <summary>
 	/// The content of a drive model's parameter file.

@@ -2,7 +2,9 @@ using DriveWorksEZ.Base;
 using DriveWorksEZ.Enums;
 using DriveWorksEZ.Models;
 using DriveWorksEZ.Popups;
+using DriveWorksEZ.UIHelperClasses;
 using DriveWorksEZ.Utilities;
+using DriveWorksEZ.Wpf.ViewModels;
 using System;
 using System.ComponentModel.Composition;
 using System.Threading.Tasks;
@@ -26,6 +28,36 @@ namespace DriveWorksEZ.Core
 
         [Import]
         private NewProjectViewModel NewProjectViewModel { get; set; }
+
+        [Import]
+        private ProjectPropertiesViewModel ProjectPropertiesViewModel { get; set; }
+
+        [Import]
+        private CommunicationSetupViewModel CommunicationSetupViewModel { get; set; }
+
+        [Import]
+        private SearchViewModel SearchViewModel { get; set; }
+
+        [Import]
+        private RenamePopupViewModel RenamePopupViewModel { get; set; }
+
+        [Import]
+        private ImportExportSubroutineViewModel ImportExportSubroutineViewModel { get; set; }
+
+        [Import]
+        private UploadViewModel UploadViewModel { get; set; }
+
+        [Import]
+        private AddRemoveUserViewModel AddRemoveUserViewModel { get; set; }
+
+        [Import]
+        private AboutViewModel AboutViewModel { get; set; }
+
+        [Import]
+        private UpdateViewModel UpdateViewModel { get; set; }
+
+        [Import]
+        private ExportViewModel ExportViewModel { get; set; }
 
         /// <summary>
         /// The popup on show, or null; the main window picks its view by the view model's type.
@@ -139,6 +171,69 @@ namespace DriveWorksEZ.Core
         {
             NewProjectViewModel.Initialize();
             ActivePopup = NewProjectViewModel;
+        }
+
+        // The handlers of the programming screen's Open...Popup events; each popup's result comes back through the
+        // events of its view model.
+
+        public void ShowProjectPropertiesPopup(object sender, EventArgs e) => Show(ProjectPropertiesViewModel);
+
+        public void ShowConnectionSettingsPopup(object sender, EventArgs e) => Show(CommunicationSetupViewModel);
+
+        public void ShowSearchPopup(object sender, EventArgs e) => Show(SearchViewModel);
+
+        public void ShowUploadPopup(object sender, EventArgs e) => Show(UploadViewModel);
+
+        public void ShowAboutPopup(object sender, EventArgs e) => Show(AboutViewModel);
+
+        public void ShowCheckForUpdatesPopup(object sender, EventArgs e) => Show(UpdateViewModel);
+
+        public void ShowRenamePopup(object sender, RenamePopupEventArgs e)
+        {
+            RenamePopupViewModel.Initialize(e);
+            ActivePopup = RenamePopupViewModel;
+        }
+
+        /// <summary>
+        /// Shows the subroutine popup: export of the current subroutine page when true, import when false.
+        /// </summary>
+        public void ShowSubroutinePopup(object sender, bool isExport)
+        {
+            ImportExportSubroutineViewModel.IsExport = isExport;
+            Show(ImportExportSubroutineViewModel);
+        }
+
+        public void ShowAddUserPopup(object sender, EventArgs e)
+        {
+            AddRemoveUserViewModel.Initialize(false);
+            ActivePopup = AddRemoveUserViewModel;
+        }
+
+        public void ShowRemoveUserPopup(object sender, EventArgs e)
+        {
+            AddRemoveUserViewModel.Initialize(true);
+            ActivePopup = AddRemoveUserViewModel;
+        }
+
+        /// <summary>
+        /// Shows the PDF export of the project report; the sender is the programming screen's view model.
+        /// </summary>
+        public void ShowExportPopup(object sender, EventArgs e)
+        {
+            ExportViewModel.Initialize(sender, false);
+            ActivePopup = ExportViewModel;
+        }
+
+        public void ShowExcelExportPopup(object sender, EventArgs e)
+        {
+            ExportViewModel.Initialize(sender, true);
+            ActivePopup = ExportViewModel;
+        }
+
+        private void Show(PopupViewModel popup)
+        {
+            popup.Initialize();
+            ActivePopup = popup;
         }
 
         /// <summary>

@@ -35,6 +35,11 @@ namespace DriveWorksEZ.Core
         public UserInfo UserInfo { get; } = new UserInfo();
 
         /// <summary>
+        /// The secondary user chosen in the user list, whom the remove-user popup removes.
+        /// </summary>
+        public string UserToRemove { get; set; }
+
+        /// <summary>
         /// The drive models found in the drive-model folder.
         /// </summary>
         public List<string> DatabaseNames { get; set; } = new List<string>();

@@ -2,6 +2,7 @@ using DriveWorksEZ.Models;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Windows;
 
 namespace DriveWorksEZ.Core
 {
@@ -47,7 +48,12 @@ namespace DriveWorksEZ.Core
         /// <summary>
         /// The platforms of each drive model, by drive model.
         /// </summary>
-        public Dictionary<string, List<string>> PlatformCollection { get; set; } = new Dictionary<string, List<string>>();
+        public Dictionary<string, IList<string>> PlatformCollection { get; set; } = new Dictionary<string, IList<string>>();
+
+        /// <summary>
+        /// The text on the system clipboard (copy and paste of diagram parts go through it); empty when it holds none.
+        /// </summary>
+        public string ClipboardData => Clipboard.ContainsText() ? Clipboard.GetText() : string.Empty;
 
         /// <summary>
         /// True while a job runs that other jobs must wait for.

@@ -9,6 +9,7 @@ namespace DriveWorksEZ.Enums
     public enum ProjectModifiedFlags
     {
         NoChange = 0,
-        UncompiledError = 1
+        UncompiledError = 1,
+        UnsavedChanges = 2
     }
 }

@@ -1,4 +1,6 @@
+using DriveWorksEZ.Base.Serialize;
 using DriveWorksEZ.Core;
+using System;
 
 namespace DriveWorksEZ.Models
 {
@@ -35,5 +37,15 @@ namespace DriveWorksEZ.Models
         /// True for a project read from the older file format.
         /// </summary>
         public bool LegacyProject { get; set; }
+
+        /// <summary>
+        /// When the project was last changed.
+        /// </summary>
+        public DateTime LastChangeTime { get; set; }
+
+        /// <summary>
+        /// The drive's status registers the project was made for.
+        /// </summary>
+        public ProjectSpecialParameters SpecialParameters { get; set; }
     }
 }

@@ -2,6 +2,7 @@ using DmcLib.Logging;
 using DmcLib.Threading;
 using DmcLib.Wpf.Commands;
 using DriveWorksEZ.Base;
+using DriveWorksEZ.Base.Data;
 using DriveWorksEZ.Core;
 using DriveWorksEZ.CustomControls;
 using DriveWorksEZ.Enums;
@@ -104,7 +105,7 @@ namespace DriveWorksEZ.Screens
             AddNewUserCommand = Utilities.Commands.NewEventCommand(this, () => OpenAddNewUserPopup);
             RemoveUserCommand = Utilities.Commands.NewEventCommand(this, () => OpenRemoveUserPopup);
            
-            CloseProjectCommand = Utilities.Commands.NewAsyncCommand(async () => await TryCloseProject(NotificationPopupType.CloseProjectConfirm));
+            CloseProjectCommand = Utilities.Commands.NewAsyncCommand(async () => await TryCloseProject(NotificationPopupType.ConnectionUnsavedChanges));
 
             ToggleConsoleCommand = Utilities.Commands.NewAsyncCommand((p => ToggleConsole(p)));
             ToggleHeaderCommand = Utilities.Commands.NewAsyncCommand(p => ToggleHeader(p));
@@ -407,7 +408,7 @@ namespace DriveWorksEZ.Screens
                 }
                 catch (UnauthorizedAccessException)
                 {
-                    MainWindowViewModel?.ShowNotificationPopup(NotificationPopupType.PermissionError_File);
+                    MainWindowViewModel?.ShowNotificationPopup(NotificationPopupType.UnauthorizedFileAccess);
                 }
                 catch (Exception e)
                 {
@@ -609,7 +610,7 @@ namespace DriveWorksEZ.Screens
 
             // Recomputed from the project's modification state rather than set to false, so a
             // failed save still leaves unsaved changes flagged.
-            MainWindowViewModel.HasUnsavedChanges = IsProjectModified(false) is not ChangeChecker.NotModified;
+            MainWindowViewModel.HasUnsavedChanges = IsProjectModified(false) is not ProjectModifiedFlags.NoChange;
             
             // Resume Monitoring if it was already enabled
             if (monitor)

@@ -20,11 +20,7 @@ namespace DriveWorksEZ.Screens
     using DriveWorksEZ;
     using DriveWorksEZ.Base;
     using DriveWorksEZ.Core;
-    using Communication.Base;
-    using Communication.Base.EventArguments;
-    using Communication.Engine.Models;
     using DriveWorksEZ.Base.Models;
-    using DriveWorksEZ.Builders;
     using DriveWorksEZ.CustomControls;
     using DriveWorksEZ.Enums;
     using DriveWorksEZ.UIHelperClasses;
@@ -52,7 +48,7 @@ namespace DriveWorksEZ.Screens
         /// <summary>
         /// Tries to close the project.
         /// </summary>
-        public async Task<bool> TryCloseProject(NotificationPopupType popupType = NotificationPopupType.IsProjectModifiedWhileCloseApp)
+        public async Task<bool> TryCloseProject(NotificationPopupType popupType = NotificationPopupType.ConnectionUnsavedChanges)
         {
             // Either the main window's flag or a detected project change triggers the prompt.
             // Cancel aborts the close; Yes saves first; No discards.
@@ -166,7 +162,7 @@ namespace DriveWorksEZ.Screens
             Settings.Default.Save();
 
             // Second, connect to start the environment
-            if (this.InitializeProjectEnvironment(Session.ProjectInfo.DriveModel, Session.ProjectInfo.SelectedPlatform, forceInitialize: true))
+            if (this.InitializeProjectEnvironment(Session.ProjectInfo.DriveModel, Session.ProjectInfo.SelectedPlatform, newProject: true))
             {
                 // Add a default page for the new project
                 if (!this.IsDecompiling)
@@ -218,7 +214,7 @@ namespace DriveWorksEZ.Screens
                 });
                 if (projectModifiedFlag != ProjectModifiedFlags.NoChange)
                 {
-                    MessageBoxResult promptResult = await this.Prompt(NotificationPopupType.IsProjectModified);
+                    MessageBoxResult promptResult = await this.Prompt(NotificationPopupType.ConnectionUnsavedChanges);
 
                     // Cancel leaves drive, platform and properties untouched. No converts without
                     // saving the current project first.
@@ -541,7 +537,7 @@ namespace DriveWorksEZ.Screens
             // routines can be detected afterwards.
             int numOriginalRoutines = this.availableSubroutines.Count;
 
-            this.InitializeProjectEnvironment(targetDriveModel, targetPlatform);
+            this.InitializeProjectEnvironment(targetDriveModel, targetPlatform, false);
 
             bool changedDriveExposedToFewerRoutines = false;
             if (numOriginalRoutines > this.availableSubroutines.Count)
@@ -621,7 +617,7 @@ namespace DriveWorksEZ.Screens
             if (changedDriveExposedToFewerRoutines)
             {
                 this.ConsoleExpanded = true;
-                this.Notify(NotificationPopupType.ConvertSubroutineMissingBlocks);
+                this.Notify(NotificationPopupType.ConversionErrorsDetected);
             }
 
             // Update connection count

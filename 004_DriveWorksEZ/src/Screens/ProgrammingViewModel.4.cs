@@ -10,10 +10,8 @@ using System.Windows;
 using System.Windows.Input;
 using DmcLib.Logging;
 using DmcLib.Threading;
-using Communication.Engine.CustomEventArgs;
 using DriveWorksEZ.Base;
 using DriveWorksEZ.Base.Data;
-using DriveWorksEZ.Base.UIHelperClasses;
 using DriveWorksEZ.Core;
 using DriveWorksEZ.CustomControls;
 using DriveWorksEZ.Data;
@@ -92,7 +90,7 @@ namespace DriveWorksEZ.Screens
                 Session.ShowBusy = true;
                 // Waits until the current project is closed (or the user answers the overwrite
                 // prompt) before ProjectInfo is replaced.
-                TryCloseProject(NotificationPopupType.ConfirmOverwriteProject_OpenProject).Wait();
+                TryCloseProject(NotificationPopupType.ConnectionUnsavedChanges).Wait();
                 // A fresh ProjectInfo means a load that throws never leaves the previous project's
                 // info in the session.
                 Session.ProjectInfo = new ProjectInfo();
@@ -332,7 +330,7 @@ namespace DriveWorksEZ.Screens
                         }
                         else
                         {
-                            Notify(NotificationPopupType.DriveModelForOpeningProjectIsNotAvailable);
+                            Notify(NotificationPopupType.ModelFileMissing);
                             // The project environment may already be initialized at this point, so
                             // every failure path force-closes the project and returns false.
                             ForceCloseProject();
@@ -340,13 +338,13 @@ namespace DriveWorksEZ.Screens
                     }
                     else
                     {
-                        Notify(NotificationPopupType.DriveModelForOpeningProjectIsNotAvailable);
+                        Notify(NotificationPopupType.ModelFileMissing);
                         ForceCloseProject();
                     }
                 }
                 else
                 {
-                    Notify(NotificationPopupType.DriveModelForOpeningProjectIsNotAvailable);
+                    Notify(NotificationPopupType.ModelFileMissing);
                     ForceCloseProject();
                 }
             }
@@ -536,7 +534,7 @@ namespace DriveWorksEZ.Screens
             }
         else
             {
-            Notify(NotificationPopupType.CannotFindHelpFile);
+            Notify(NotificationPopupType.HelpFileNotFound);
             }   
         }
 
@@ -564,7 +562,7 @@ namespace DriveWorksEZ.Screens
         /// </summary>
         public void OnCorruptFileDetected()
         {
-            Notify(NotificationPopupType.CannotOpenProject_CorruptFile);
+            Notify(NotificationPopupType.CorruptFile);
             // The notification is raised before the project closes.
             CloseProject();
         }

@@ -69,7 +69,7 @@ namespace DriveWorksEZ.Screens
                             // with no blocks are dropped below.
                             blocks = blocks.Where(b => !b.RequiresProMode);
                         }
-                        CompilationEngine.Initialize(blocks, DatabaseEngine.GetSpecialConnections().Where(sc => sc.Type == SpecialConnectionType.Subroutine || sc.Type == SpecialConnectionType.Condition), DatabaseEngine.GetConnectionParameterIds());
+                        CompilationEngine.Initialize(blocks, DatabaseEngine.GetSpecialConnections().Where(sc => sc.Type == SpecialConnectionType.Subroutine || sc.Type == SpecialConnectionType.TemporaryRegister), DatabaseEngine.GetConnectionParameterIds());
                         Application.Current.Dispatcher.Invoke(delegate
                         {
                             // If several tabs are of subroutine type, the last one wins. If there

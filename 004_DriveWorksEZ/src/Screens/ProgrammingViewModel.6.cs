@@ -8,18 +8,15 @@ using DmcLib.Logging;
 using System.ComponentModel.Composition;
 using DriveWorksEZ.Base;
 using DriveWorksEZ.Base.Data;
-using DriveWorksEZ.Base.Interfaces;
 using DriveWorksEZ.CustomControls;
 using DriveWorksEZ.Models;
 using DriveWorksEZ.Core;
-using DriveWorksEZ.FaultsHelpers;
 using DriveWorksEZ.Strings;
 using DriveWorksEZ.UIHelperClasses;
 using DriveWorksEZ.UIHelperClasses.SearchAndReplace;
 using DriveWorksEZ.Utilities;
 using Telerik.Windows.Controls.Diagrams.Extensions.ViewModels;
 using Telerik.Windows.Diagrams.Core;
-using Thread = DmcLib.Threading.Thread;
 
 namespace DriveWorksEZ.Screens
 {
@@ -35,7 +32,7 @@ namespace DriveWorksEZ.Screens
             if (availableSubroutines.All(s => s.Number != subroutineNumber))
             {
                 //no remaining subroutine numbers. Notify user via popup.
-                Notify(NotificationPopupType.NoMoreSubroutineNumbersAvailable);
+                Notify(NotificationPopupType.SubroutinePortsMaxed);
                 return;
             }
 
@@ -72,7 +69,7 @@ namespace DriveWorksEZ.Screens
             if (subroutinePort == null)
             {
                 //no remaining subroutine numbers. Notify user via popup.
-                Notify(NotificationPopupType.NoMoreSubroutineNumbersAvailable);
+                Notify(NotificationPopupType.SubroutinePortsMaxed);
                 return null;
             }
 

@@ -5,12 +5,8 @@ using DriveWorksEZ.Base.Data;
 using DriveWorksEZ.Core;
 using DriveWorksEZ.CustomControls;
 using DriveWorksEZ.Enums;
-using DriveWorksEZ.Messages;
-using DriveWorksEZ.Messages.Payloads;
-using DriveWorksEZ.Messages.Support;
 using DriveWorksEZ.Models;
 using DriveWorksEZ.Popups;
-using DriveWorksEZ.Settings;
 using DriveWorksEZ.UIHelperClasses;
 using DriveWorksEZ.Utilities;
 using DriveWorksEZ.Utilities.Networking;
@@ -77,9 +73,9 @@ namespace DriveWorksEZ.Screens
 
                 // Simulation runs the compiled diagram, so with no open project there is nothing
                 // to simulate and no connection is attempted.
-                if (properties.ConnectionMethod == ConnectionMethod.None && isProjectClosed)   // if simulation is selected and the project is closed
+                if (properties.ConnectionMethod == ConnectionMethod.Simulation && isProjectClosed)   // if simulation is selected and the project is closed
                 {
-                    Notify(NotificationPopupType.ConnectionToSimulationFailed);
+                    Notify(NotificationPopupType.ProjectNotLoadedForSimulation);
                     return;
                 }
 
@@ -114,7 +110,7 @@ namespace DriveWorksEZ.Screens
                     {
                         // Monitored values are downloaded before the simulated inputs are written
                         // and the simulation starts.
-                        Download(DownloadOption.MonitoredValues, true);
+                        Download(DownloadOption.ParametersOnly, true);
                         WriteCurrentSimulatedValues();
 
                         // A pending reset flag suppresses this one automatic start and is
@@ -274,7 +270,7 @@ namespace DriveWorksEZ.Screens
             var activeConnectionDllName = driveModelInfo.ConnectionMethods.FirstOrDefault(cm => cm.ConnectionMethod == CommunicationSetupViewModel.ConnectionMethod);
             // If no connection method entry matches the selected one, this is false and the
             // regular parameter DLL is used.
-            var isSimulation = activeConnectionDllName?.ConnectionMethod == ConnectionMethod.None;
+            var isSimulation = activeConnectionDllName?.ConnectionMethod == ConnectionMethod.Simulation;
             return isSimulation ? driveModelInfo.ParameterSimulationDllName : driveModelInfo.ParameterDllName;
         }
 
@@ -307,7 +303,7 @@ namespace DriveWorksEZ.Screens
             {
                 // The simulation is restarted only if it was active before the connection was
                 // retried.
-                if (CommunicationEngine.IsSimulationActive && SimulationStatus == SimulationStatus.Active)
+                if (CommunicationEngine.IsSimulationActive && SimulationStatus == SimulationStatus.Running)
                 {
                     SimulationStart();
                 }

@@ -5,20 +5,17 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using DmcLib.Dialogs;
 using DmcLib.Logging;
 using DmcLib.Threading;
 using DriveWorksEZ.Base;
 using DriveWorksEZ.Base.Data;
 using DriveWorksEZ.Base.Enums;
-using DriveWorksEZ.Base.Events;
 using DriveWorksEZ.Core;
 using DriveWorksEZ.CustomControls;
 using DriveWorksEZ.Enums;
 using DriveWorksEZ.Models;
 using DriveWorksEZ.Popups;
 using DriveWorksEZ.UIHelperClasses;
-using DriveWorksEZ.ViewModels;
 using DriveWorksEZ.Utilities;
 using Telerik.Windows.Controls.Diagrams.Extensions.ViewModels;
 using DriveWorksEZ.Utilities.LegacyFileFormat;
@@ -40,7 +37,7 @@ namespace DriveWorksEZ.Screens
             // project is closed.
             if (!connectors.Any())
             {
-                Notify(NotificationPopupType.Communication_NoDriveFound);
+                Notify(NotificationPopupType.DecompileFailedNoConnectors);
                 CloseProject();
                 return;
             }
@@ -299,7 +296,7 @@ namespace DriveWorksEZ.Screens
             }
             else
             {
-                Notify(NotificationPopupType.Decompile_Error_VerifyIntegrity);
+                Notify(NotificationPopupType.DecompileFailed);
                 CloseProject();
             }
         }
@@ -342,7 +339,7 @@ namespace DriveWorksEZ.Screens
                 count++;
                 var info = ParameterEngine.GetParameterInfo(connectorId);
                 ushort val = 0;
-                CommunicationEngine.GetRegisterValue(info.RegisterNumber, true, ref val, false);
+                CommunicationEngine.GetRegisterValue(info.RegisterNumber, true, out val, false);
                 if (val == 0)
                     break;
                 // count is the 1-based position of the parameter in the id list.
@@ -356,11 +353,11 @@ namespace DriveWorksEZ.Screens
         {
             switch (compilationErrorType)
             {
-                case CompilationErrorType.Implementation_Limit_Exceeded:
+                case CompilationErrorType.NotEnoughRoom:
                     return CultureManager.GetLocalizedString("Compile_ExceededMaximumMemory");
-                case CompilationErrorType.TemporaryRegister_Limit_Exceeded:
+                case CompilationErrorType.CouldNotRectifyDuplicates:
                     return CultureManager.GetLocalizedString("Compile_TemporaryRegistersFull");
-                case CompilationErrorType.ConnectionParameter_Limit_Exceeded:
+                case CompilationErrorType.NotEnoughParameters:
                     return CultureManager.GetLocalizedString("Compile_InsufficientConnectionParameters");
                 default:
                     // Unlisted error types map to an empty message.
@@ -413,11 +410,11 @@ namespace DriveWorksEZ.Screens
             // an empty string.
             switch (errorMessageType)
             {
-                case CompilationErrorType.Control_DuplicateBlockExists:
+                case CompilationErrorType.DuplicateDeck4Block:
                     return string.Format(CultureManager.GetLocalizedString("ConsoleMessageBody_DuplicateBlock"), errorData);
-                case CompilationErrorType.Control_MissingConnection:
+                case CompilationErrorType.UnconnectedOperationBlock:
                     return string.Format(CultureManager.GetLocalizedString("ConsoleMessageBody_MissingConnection"), errorData);
-                case CompilationErrorType.Control_EmptyProject:
+                case CompilationErrorType.NoOperationBlocks:
                     return string.Format(CultureManager.GetLocalizedString("ConsoleMessageBody_EmptyProject"), errorData);
                 default:
                     return string.Empty;

@@ -8,13 +8,10 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using DmcLib;
-using DmcLib.DataAccess;
 using DmcLib.Logging;
-using DmcLib.Security;
 using DmcLib.Threading;
 using DriveWorksEZ.Base;
 using DriveWorksEZ.Base.Data;
-using DriveWorksEZ.Communication.EthernetIP;
 using DriveWorksEZ.Core;
 using DriveWorksEZ.CustomControls;
 using DriveWorksEZ.Enums;
@@ -45,7 +42,7 @@ namespace DriveWorksEZ.Screens
             // shown.
             if (!IsConnected)
             {
-                DriveStateEngine.Notify(NotificationPopupType.NoDriveConnectedError);
+                DriveStateEngine.Notify(NotificationPopupType.DownloadNoConnect);
                 return;
             }
 
@@ -70,10 +67,10 @@ namespace DriveWorksEZ.Screens
                     }
                     Notify(NotificationPopupType.SoftwareDownloadSuccess);
                     break;
-                case DownloadResult.DifferentProgramDetected:
+                case DownloadResult.DifferentProjectDetected:
                     OutputConsole.Print(CultureManager.GetLocalizedString("Download_DifferentProgramDetected"));
                     break;
-                case DownloadResult.DifferentParametersDetected:
+                case DownloadResult.RelatedParamMismatch:
                     OutputConsole.Print(CultureManager.GetLocalizedString("Download_DifferentParametersDetected"));
                     break;
                 default:
@@ -94,7 +91,7 @@ namespace DriveWorksEZ.Screens
             Compile();
             if (CompilationStatus == CompilationStatus.CompiledSuccessfully)
             {
-                Download(DownloadOption.ProgramAndRelatedParameters, false);
+                Download(DownloadOption.ControlAndConnectionHeader, false);
             }
             else
             {
@@ -107,7 +104,7 @@ namespace DriveWorksEZ.Screens
         /// </summary>
         private void DownloadProgramOnlyOverwrite()
         {
-            Download(DownloadOption.ProgramOnly, true);
+            Download(DownloadOption.All, true);
         }
 
         /// <summary>
@@ -115,7 +112,7 @@ namespace DriveWorksEZ.Screens
         /// </summary>
         private void DownloadProgramOverwrite()
         {
-            Download(DownloadOption.ProgramAndRelatedParameters, true);
+            Download(DownloadOption.ControlAndConnectionHeader, true);
         }
 
         /// <summary>
@@ -126,7 +123,7 @@ namespace DriveWorksEZ.Screens
             Compile();
             if (CompilationStatus == CompilationStatus.CompiledSuccessfully)
             {
-                Download(DownloadOption.MonitoringMode, true);
+                Download(DownloadOption.ConnectionHeaderOnly, true);
             }
             else
             {
@@ -139,7 +136,7 @@ namespace DriveWorksEZ.Screens
         /// </summary>
         private void DownloadRelatedParametersOverwrite()
         {
-            Download(DownloadOption.RelatedParametersOnly, true);
+            Download(DownloadOption.ControlHeaderOnly, true);
         }
 
         /// <summary>
@@ -165,7 +162,7 @@ namespace DriveWorksEZ.Screens
         /// </summary>
         private void DownloadRelatedParametersUpload()
         {
-            Download(DownloadOption.RelatedParametersOnlyAndUpload, true);
+            Download(DownloadOption.UploadOnly, true);
         }
 
         /// <summary>
@@ -176,11 +173,11 @@ namespace DriveWorksEZ.Screens
             // First check if the drive is running, in that case show a warning message
             if (DriveStateEngine.IsDriveRunning())
             {
-                Notify(NotificationPopupType.DriveIsRunningWarning);
+                Notify(NotificationPopupType.DriveRunningWhileWriteAction);
                 return;
             }
 
-            var result = await Prompt(NotificationPopupType.EraseDriveProgramPrompt);
+            var result = await Prompt(NotificationPopupType.DwezEraseProgram);
 
             // Yes erases the program and resets the parameters, and No erases the program only.
             // Any other answer, such as Cancel, leaves the drive unchanged.
@@ -202,7 +199,7 @@ namespace DriveWorksEZ.Screens
             // First check if the drive is running, in that case show a warning message
             // if not, continue as usual
             Notify(DriveStateEngine.IsDriveRunning()
-                ? NotificationPopupType.DriveIsRunningWarning
+                ? NotificationPopupType.DriveRunningWhileWriteAction
                 : NotificationPopupType.EraseAndResetDriveProgramPrompt);
         }
 
@@ -212,7 +209,7 @@ namespace DriveWorksEZ.Screens
         private void EraseDriveProgram()
         {
             Notify(DriveStateEngine.EraseDriveProgram()
-                ? NotificationPopupType.EraseDriveProgramSuccess
+                ? NotificationPopupType.EraseDriveProgramSuccessful
                 : NotificationPopupType.EraseDriveProgramFailed);
         }
 
@@ -224,7 +221,7 @@ namespace DriveWorksEZ.Screens
             // Parameters are reset before the program is erased. Because of the short-circuit, a
             // failed reset skips the erase altogether and is reported as an erase failure.
             Notify(ResetParameters() && DriveStateEngine.EraseDriveProgram()
-                ? NotificationPopupType.EraseDriveProgramSuccess
+                ? NotificationPopupType.EraseDriveProgramSuccessful
                 : NotificationPopupType.EraseDriveProgramFailed);
         }
 
@@ -252,7 +249,7 @@ namespace DriveWorksEZ.Screens
 
                 {
                     var parameterInfo = ParameterEngine.GetParameterInfo(parameterName);
-                    CommunicationEngine.GetParameterValue(parameterInfo, false, ref parameterValue);
+                    CommunicationEngine.GetParameterValue(parameterInfo, false, out parameterValue);
                     var defaultValue = (ushort)parameterInfo.DefaultValue;
                     var name = parameterInfo.Name;
                     // Only parameters whose value read from the drive differs from the default are
@@ -305,7 +302,7 @@ namespace DriveWorksEZ.Screens
                 // Show error popup
                 if (result != WriteParameterResult.Success)
                 {
-                    Notify(NotificationPopupType.ParameterWriteError);
+                    Notify(NotificationPopupType.SetParameterFailed);
                 }
             }
             else
@@ -325,7 +322,7 @@ namespace DriveWorksEZ.Screens
                         // Show error popup
                         if (result != WriteParameterResult.Success)
                         {
-                            Notify(NotificationPopupType.ParameterWriteError);
+                            Notify(NotificationPopupType.SetParameterFailed);
                         }
                     }
                 }
@@ -344,7 +341,7 @@ namespace DriveWorksEZ.Screens
                             // Show error popup
                             if (result != WriteParameterResult.Success)
                             {
-                                Notify(NotificationPopupType.ParameterWriteError);
+                                Notify(NotificationPopupType.SetParameterFailed);
                             }
                         }
                     }
@@ -362,7 +359,7 @@ namespace DriveWorksEZ.Screens
                 catch (Exception e)
                 {
                     EventLog.LogError("Failed to write parameter value", e);
-                    Notify(NotificationPopupType.ParameterWriteError);
+                    Notify(NotificationPopupType.SetParameterFailed);
                 }
             }
 
@@ -750,6 +747,7 @@ namespace DriveWorksEZ.Screens
 
         private void ProgrammingViewModel_ProjectPropertiesSaved(object sender, ProjectInfo projectInfo)
         {
+            UpdateProjectPropertiesAndSave(projectInfo);
             FirePropertyChanged("MaxAllowedConnections");
         }
 

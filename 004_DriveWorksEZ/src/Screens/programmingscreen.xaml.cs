@@ -23,7 +23,6 @@ using DriveWorksEZ.Utilities;
 using DriveWorksEZ.Models;
 using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
-using System.Windows.Interactivity;
 using System.Windows.Shell;
 using DriveWorksEZ.Windows;
 using Telerik.Windows.DragDrop;
@@ -134,12 +133,18 @@ namespace DriveWorksEZ.Screens
          DragDropManager.AddDragInitializeHandler(this.BlockToolbox, DragDropManager_OnDragInitialize);
          DragDropManager.AddDragDropCompletedHandler(this, DragDropManager_OnDragDropCompleted);
 
-         // The handler is attached only if the DataContext is already set when the constructor
-         // runs. A view model that is assigned later does not get this handler.
-         if (this.DataContext is ProgrammingViewModel vm)
+         // The view model is assigned after construction, so the handler follows the DataContext.
+         this.DataContextChanged += (sender, e) =>
          {
-            vm.ActivePageChanged += this.ProgrammingViewModel_ActivePageChanged;
-         }
+            if (e.OldValue is ProgrammingViewModel old)
+            {
+               old.ActivePageChanged -= this.ProgrammingViewModel_ActivePageChanged;
+            }
+            if (e.NewValue is ProgrammingViewModel vm)
+            {
+               vm.ActivePageChanged += this.ProgrammingViewModel_ActivePageChanged;
+            }
+         };
 
          InputBindings.Add(new KeyBinding(new RelayCommand(a => RoutedKeyboardCommand(DiagramCommand.New)), Key.N, ModifierKeys.Control));
          InputBindings.Add(new KeyBinding(new RelayCommand(a => RoutedKeyboardCommand(DiagramCommand.Open)), Key.O, ModifierKeys.Control));

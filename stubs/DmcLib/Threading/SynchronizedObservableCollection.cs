@@ -13,6 +13,16 @@ namespace DmcLib.Threading
 	{
 		private readonly object sync = new object();
 
+#if WINDOWS
+		/// <summary>
+		/// WPF's views of the collection take changes made on other threads under its lock.
+		/// </summary>
+		public SynchronizedObservableCollection()
+		{
+			System.Windows.Data.BindingOperations.EnableCollectionSynchronization(this, sync);
+		}
+#endif
+
 		public void AddRange(IEnumerable<T> items)
 		{
 			lock (sync)

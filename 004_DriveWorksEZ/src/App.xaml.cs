@@ -3,8 +3,10 @@ using DriveState.Engine;
 using DriveWorksEZ.Base;
 using DriveWorksEZ.Core;
 using DriveWorksEZ.Properties;
+using DriveWorksEZ.Screens;
 using DriveWorksEZ.Windows;
 using System;
+using System.ComponentModel;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.IO.Pipes;
@@ -25,6 +27,8 @@ namespace DriveWorksEZ
 
         private CompositionContainer container;
 
+        private bool projectClosedForExit;
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
@@ -44,10 +48,33 @@ namespace DriveWorksEZ
                 new AssemblyCatalog(typeof(CompilationEngine).Assembly),
                 new AssemblyCatalog(typeof(DriveStateEngine).Assembly)));
             var viewModel = container.GetExportedValue<MainWindowViewModel>();
+            var programming = container.GetExportedValue<ProgrammingViewModel>();
+            viewModel.Join(programming);
+            ScreenManager.Screens.Add(new ProgrammingScreen { DataContext = programming });
 
             MainWindow = new MainWindow { DataContext = viewModel };
+            MainWindow.Closing += (sender, args) => OnMainWindowClosing(programming, args);
             MainWindow.Show();
+            programming.Initialize();
             ListenForHandedOverFiles(viewModel);
+        }
+
+        /// <summary>
+        /// The window closes once the open project is closed, its unsaved changes saved or dropped as the user answers.
+        /// </summary>
+        private async void OnMainWindowClosing(ProgrammingViewModel programming, CancelEventArgs args)
+        {
+            if (projectClosedForExit || !programming.Session.IsProjectOpen)
+            {
+                return;
+            }
+
+            args.Cancel = true;
+            if (await programming.TryCloseProject())
+            {
+                projectClosedForExit = true;
+                MainWindow.Close();
+            }
         }
 
         protected override void OnExit(ExitEventArgs e)

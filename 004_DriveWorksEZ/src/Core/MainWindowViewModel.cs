@@ -2,6 +2,7 @@ using DriveWorksEZ.Base;
 using DriveWorksEZ.Enums;
 using DriveWorksEZ.Models;
 using DriveWorksEZ.Popups;
+using DriveWorksEZ.Screens;
 using DriveWorksEZ.UIHelperClasses;
 using DriveWorksEZ.Utilities;
 using DriveWorksEZ.Wpf.ViewModels;
@@ -58,6 +59,9 @@ namespace DriveWorksEZ.Core
 
         [Import]
         private ExportViewModel ExportViewModel { get; set; }
+
+        [Import]
+        private IDriveStateEngine DriveStateEngine { get; set; }
 
         /// <summary>
         /// The popup on show, or null; the main window picks its view by the view model's type.
@@ -140,6 +144,48 @@ namespace DriveWorksEZ.Core
         public void OnImportsSatisfied()
         {
             NewProjectViewModel.ProjectInfoCreated += OnProjectInfoCreated;
+            // The popups the drive state engine raises reach the user.
+            DriveStateEngine.NotificationPopupEvent += (sender, type) => ShowNotificationPopup(type);
+            DriveStateEngine.CustomNotificationPopupEvent += (sender, args) => ShowNotificationPopup(args);
+        }
+
+        /// <summary>
+        /// Joins the programming screen to the popups: its requests show them, and their results go back to it.
+        /// </summary>
+        public void Join(ProgrammingViewModel screen)
+        {
+            screen.OpenNewProjectPopup += ShowNewProjectPopup;
+            screen.OpenProjectPropertiesPopup += ShowProjectPropertiesPopup;
+            screen.OpenConnectionSettingsPopup += ShowConnectionSettingsPopup;
+            screen.OpenSearchPopupRequested += ShowSearchPopup;
+            screen.OpenUploadPopup += ShowUploadPopup;
+            screen.OpenAboutDwezPopup += ShowAboutPopup;
+            screen.CheckForUpdatesRequest += ShowCheckForUpdatesPopup;
+            screen.RenamePopup += ShowRenamePopup;
+            screen.SubroutinePopup += ShowSubroutinePopup;
+            screen.OpenAddNewUserPopup += ShowAddUserPopup;
+            screen.OpenRemoveUserPopup += ShowRemoveUserPopup;
+            screen.OpenExportPopup += ShowExportPopup;
+            screen.OpenExcelExportPopup += ShowExcelExportPopup;
+
+            // A new project replaces the open one once that is closed.
+            ProjectInfoCreated += async (sender, projectInfo) =>
+            {
+                if (!Session.IsProjectOpen || await screen.TryCloseProject())
+                {
+                    screen.CreateNewProject(projectInfo);
+                }
+            };
+            SearchViewModel.SearchRequested += screen.ProgrammingViewModel_SearchCommand;
+            // Reading the drive's program takes a while: it runs off the UI thread while the window shows busy.
+            UploadViewModel.UploadRequested += async (directory, fileName) =>
+            {
+                screen.SetBusy(BusyPopupType.Generic);
+                await Task.Run(() => screen.Decompile(directory, fileName));
+                screen.UnsetBusy();
+            };
+            ImportExportSubroutineViewModel.SaveOrLoadRequested += (fileName, directory, isExport) =>
+                ProgrammingScreen.ExecuteSaveOrLoadSubroutine(fileName, directory, screen.ActivePage as SubroutinePage, isExport);
         }
 
         /// <summary>
@@ -147,7 +193,12 @@ namespace DriveWorksEZ.Core
         /// </summary>
         public void ShowNotificationPopup(NotificationPopupType type)
         {
-            NotificationPopupViewModel.BuildNotificationPopup(new NotificationPopupEventArgs(type));
+            ShowNotificationPopup(new NotificationPopupEventArgs(type));
+        }
+
+        public void ShowNotificationPopup(NotificationPopupEventArgs args)
+        {
+            NotificationPopupViewModel.BuildNotificationPopup(args);
             ActiveNotification = NotificationPopupViewModel;
         }
 
@@ -262,7 +313,6 @@ namespace DriveWorksEZ.Core
         private void OnProjectInfoCreated(object sender, ProjectInfo projectInfo)
         {
             NewProjectViewModel.CloseCommand.Execute(null);
-            // ProgrammingViewModel.CreateNewProject subscribes here when the programming screen joins the build.
             ProjectInfoCreated?.Invoke(this, projectInfo);
         }
     }

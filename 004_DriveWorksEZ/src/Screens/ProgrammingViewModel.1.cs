@@ -33,40 +33,27 @@ namespace DriveWorksEZ.Screens
         private const double LayoutRowHeight = 120;
 
         private readonly object progressLock = new object();
-        private double _DownloadProgress;
-        private string _DownloadDescription;
-        private double _UploadProgress;
-        private string _UploadDescription;
+        private double _Progress;
+        private string _ProgressDescription;
         private bool _IsProjectLocked;
 
         /// <summary>
-        /// The percent of the download done; the drive state engine reports it in parts.
+        /// The percent done of the download to the drive, or of the upload (the drive's program read back); the
+        /// engines report it in parts.
         /// </summary>
-        public double DownloadProgress
+        public double Progress
         {
-            get => _DownloadProgress;
-            private set => SetProperty(ref _DownloadProgress, value);
-        }
-
-        public string DownloadDescription
-        {
-            get => _DownloadDescription;
-            private set => SetProperty(ref _DownloadDescription, value);
+            get => _Progress;
+            private set => SetProperty(ref _Progress, value);
         }
 
         /// <summary>
-        /// The percent of the upload (the drive's program read back) done.
+        /// The stage of the download or upload.
         /// </summary>
-        public double UploadProgress
+        public string ProgressDescription
         {
-            get => _UploadProgress;
-            private set => SetProperty(ref _UploadProgress, value);
-        }
-
-        public string UploadDescription
-        {
-            get => _UploadDescription;
-            private set => SetProperty(ref _UploadDescription, value);
+            get => _ProgressDescription;
+            private set => SetProperty(ref _ProgressDescription, value);
         }
 
         /// <summary>
@@ -398,18 +385,23 @@ namespace DriveWorksEZ.Screens
 
         private void ResetDownloadProgress()
         {
-            DownloadProgress = 0;
-            DownloadDescription = CultureManager.GetLocalizedString("Busy_Downloading_Prepare");
+            Progress = 0;
+            ProgressDescription = CultureManager.GetLocalizedString("Busy_Downloading_Prepare");
+        }
+
+        private void UpdateDownloadProgress(object sender, double part)
+        {
+            AddProgress(part);
         }
 
         /// <summary>
-        /// Adds a part of the download done; parts come from several threads at once.
+        /// Adds a part done; parts come from several threads at once.
         /// </summary>
-        private void UpdateDownloadProgress(object sender, double part)
+        private void AddProgress(double part)
         {
             lock (progressLock)
             {
-                DownloadProgress = Math.Min(100, DownloadProgress + part);
+                Progress = Math.Min(100, Progress + part);
             }
         }
 
@@ -418,43 +410,40 @@ namespace DriveWorksEZ.Screens
             switch (stage)
             {
                 case DownloadStage.Verifying:
-                    DownloadDescription = CultureManager.GetLocalizedString("Busy_Downloading_CheckExisting");
+                    ProgressDescription = CultureManager.GetLocalizedString("Busy_Downloading_CheckExisting");
                     break;
                 case DownloadStage.DeleteProgram:
-                    DownloadDescription = CultureManager.GetLocalizedString("Busy_Downloading_Prepare");
+                    ProgressDescription = CultureManager.GetLocalizedString("Busy_Downloading_Prepare");
                     break;
                 case DownloadStage.Parameters:
-                    DownloadDescription = CultureManager.GetLocalizedString("Busy_Downloading_WriteRelated");
+                    ProgressDescription = CultureManager.GetLocalizedString("Busy_Downloading_WriteRelated");
                     break;
                 case DownloadStage.Upload:
-                    DownloadDescription = CultureManager.GetLocalizedString("Busy_Downloading_ReadRelated");
+                    ProgressDescription = CultureManager.GetLocalizedString("Busy_Downloading_ReadRelated");
                     break;
                 case DownloadStage.Connector:
-                    DownloadDescription = CultureManager.GetLocalizedString("Busy_Downloading_WriteConnection");
+                    ProgressDescription = CultureManager.GetLocalizedString("Busy_Downloading_WriteConnection");
                     break;
                 default:
-                    DownloadDescription = CultureManager.GetLocalizedString("Busy_Downloading_Finish");
+                    ProgressDescription = CultureManager.GetLocalizedString("Busy_Downloading_Finish");
                     break;
             }
         }
 
         private void ResetUploadProgress()
         {
-            UploadProgress = 0;
-            UploadDescription = CultureManager.GetLocalizedString("Busy_Uploading");
+            Progress = 0;
+            ProgressDescription = CultureManager.GetLocalizedString("Busy_Uploading");
         }
 
         private void UpdateUploadProgress(object sender, double part)
         {
-            lock (progressLock)
-            {
-                UploadProgress = Math.Min(100, UploadProgress + part);
-            }
+            AddProgress(part);
         }
 
         private void UpdateProgressDescription(object sender, UploadStage stage)
         {
-            UploadDescription = CultureManager.GetLocalizedString(stage == UploadStage.ReadConnectors ? "Busy_Uploading" : "Upload_InProgress");
+            ProgressDescription = CultureManager.GetLocalizedString(stage == UploadStage.ReadConnectors ? "Busy_Uploading" : "Upload_InProgress");
         }
 
         private void On_DriveStateEngine_ConnectionLost(object sender, EventArgs e)

@@ -177,13 +177,7 @@ namespace DriveWorksEZ.Core
                 }
             };
             SearchViewModel.SearchRequested += screen.ProgrammingViewModel_SearchCommand;
-            // Reading the drive's program takes a while: it runs off the UI thread while the window shows busy.
-            UploadViewModel.UploadRequested += async (directory, fileName) =>
-            {
-                screen.SetBusy(BusyPopupType.Generic);
-                await Task.Run(() => screen.Decompile(directory, fileName));
-                screen.UnsetBusy();
-            };
+            UploadViewModel.UploadRequested += screen.Decompile;
             ImportExportSubroutineViewModel.SaveOrLoadRequested += (fileName, directory, isExport) =>
                 ProgrammingScreen.ExecuteSaveOrLoadSubroutine(fileName, directory, screen.ActivePage as SubroutinePage, isExport);
         }

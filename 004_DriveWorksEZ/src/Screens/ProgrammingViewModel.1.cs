@@ -7,7 +7,6 @@ using DriveWorksEZ.Models;
 using DriveWorksEZ.Updater;
 using DriveWorksEZ.Utilities;
 using System;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel.Composition;
 using System.IO;
@@ -121,6 +120,12 @@ namespace DriveWorksEZ.Screens
         /// </summary>
         public void OnCommandExecuted(CommandRoutedEventArgs e)
         {
+            // Comments set while a project or a diagram loads are no edits.
+            if (_IsLoadingProject || Pages.Any(p => p.GraphSource?.IsDeserializing == true))
+            {
+                return;
+            }
+
             MarkProjectChanged();
             if (e != null)
             {
@@ -272,17 +277,20 @@ namespace DriveWorksEZ.Screens
         /// </summary>
         private void InitializeAnalogOutputLinkages()
         {
-            analogOutputLinkages.Clear();
-            foreach (var analogOutput in DatabaseEngine.GetAnalogOutputs())
+            lock (analogOutputLinkages)
             {
-                var value = ParameterEngine.GetParameterInfo(analogOutput.ParameterId)?.CurrentValue;
-                analogOutputLinkages[analogOutput.ParameterId] = TemplateBlocks.FirstOrDefault(t =>
-                    t.AnalogOutputParameterIdsAndValues.TryGetValue(analogOutput.ParameterId, out var selectingValue) && selectingValue == value);
+                analogOutputLinkages.Clear();
+                foreach (var analogOutput in DatabaseEngine.GetAnalogOutputs())
+                {
+                    var value = ParameterEngine.GetParameterInfo(analogOutput.ParameterId)?.CurrentValue;
+                    SetTemplateParameters(analogOutput.ParameterId, value);
+                    analogOutputLinkages[analogOutput.ParameterId] = TemplateBlocks.FirstOrDefault(t =>
+                        t.AnalogOutputParameterIdsAndValues.TryGetValue(analogOutput.ParameterId, out var selectingValue) && selectingValue == value);
+                }
             }
 
             foreach (var templateBlock in TemplateBlocks.Where(t => t.IsAnalogOutputAssignable).ToList())
             {
-                UpdateTemplateBlockParameters(templateBlock);
                 templateBlock.UpdateAnalogOutputSelectedValue();
             }
         }
@@ -293,27 +301,50 @@ namespace DriveWorksEZ.Screens
         /// </summary>
         private void ProgrammingViewModel_UpdateAnalogOutputLinkages(object sender, AnalogOutputSelectValue selectValue, TemplateBlock block)
         {
-            foreach (var heldOutput in analogOutputLinkages.Where(l => l.Value == block).Select(l => l.Key).ToList())
+            TemplateBlock previousBlock = null;
+            lock (analogOutputLinkages)
             {
-                analogOutputLinkages[heldOutput] = null;
-                ParameterEngine.SetParameterValue(heldOutput, ParameterEngine.GetParameterInfo(heldOutput).DefaultValue);
-            }
-
-            var outputId = selectValue == null || selectValue.Order == 0 ? null : DatabaseEngine.GetAnalogOutputParameterId(selectValue.Value);
-            if (outputId != null && block.AnalogOutputParameterIdsAndValues.TryGetValue(outputId, out var value))
-            {
-                analogOutputLinkages.TryGetValue(outputId, out var previousBlock);
-                ParameterEngine.SetParameterValue(outputId, value);
-                analogOutputLinkages[outputId] = block;
-                if (previousBlock != null && previousBlock != block)
+                foreach (var heldOutput in analogOutputLinkages.Where(l => l.Value == block).Select(l => l.Key).ToList())
                 {
-                    UpdateTemplateBlockParameters(previousBlock);
-                    previousBlock.UpdateAnalogOutputSelectedValue();
+                    analogOutputLinkages[heldOutput] = null;
+                    SetAnalogOutputParameter(heldOutput, ParameterEngine.GetParameterInfo(heldOutput).DefaultValue);
+                }
+
+                var outputId = selectValue == null || selectValue.Order == 0 ? null : DatabaseEngine.GetAnalogOutputParameterId(selectValue.Value);
+                if (outputId != null && block.AnalogOutputParameterIdsAndValues.TryGetValue(outputId, out var value))
+                {
+                    analogOutputLinkages.TryGetValue(outputId, out previousBlock);
+                    SetAnalogOutputParameter(outputId, value);
+                    analogOutputLinkages[outputId] = block;
                 }
             }
 
-            UpdateTemplateBlockParameters(block);
+            if (previousBlock != null && previousBlock != block)
+            {
+                previousBlock.UpdateAnalogOutputSelectedValue();
+            }
             MarkProjectChanged();
+        }
+
+        /// <summary>
+        /// Sets the parameter in the parameter engine and in the template blocks that show it.
+        /// </summary>
+        private void SetAnalogOutputParameter(string name, int value)
+        {
+            ParameterEngine.SetParameterValue(name, value);
+            SetTemplateParameters(name, value);
+        }
+
+        private void SetTemplateParameters(string name, int? value)
+        {
+            if (value == null)
+            {
+                return;
+            }
+            foreach (var parameter in TemplateBlocks.SelectMany(t => t.Parameters).OfType<RegularParameter>().Where(p => p.Name == name))
+            {
+                parameter.CurrentValue = value.Value;
+            }
         }
 
         /// <summary>

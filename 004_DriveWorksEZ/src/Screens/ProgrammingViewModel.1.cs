@@ -65,12 +65,15 @@ namespace DriveWorksEZ.Screens
         }
 
         /// <summary>
-        /// Hands the engines to the models, and the console's text to the console tab.
+        /// Hands the engines to the models, and the console's text to the console tab; finds the drive models at hand,
+        /// which the New Project popup offers.
         /// </summary>
         public void OnImportsSatisfied()
         {
             ModelEngines.ParameterEngine = ParameterEngine;
             ModelEngines.DatabaseEngine = DatabaseEngine;
+            Session.DatabaseNames = DatabaseEngine.GetAvailableDatabases(Directories.GetAppDriveModelsDirectoryPath()).ToList();
+            Session.PlatformCollection = DatabaseEngine.GetAvailablePlatforms(Session.DatabaseNames, Directories.GetAppDriveModelsDirectoryPath());
             if (OutputConsole is Utilities.OutputConsole console)
             {
                 console.PropertyChanged += (sender, e) => OutputConsoleText = console.Text;

@@ -228,7 +228,7 @@ namespace DriveWorksEZ.Screens
         /// <summary>
         /// Sets a page's diagram up once its blocks are there: the project's lock and the snapping setting. A page
         /// rebuilt from the drive (keepPositions false) has blocks without places: they are laid out in columns by the
-        /// longest chain of links that leads to them, inputs on the left.
+        /// longest chain of links that leads to them, inputs on the left, and the project is changed.
         /// </summary>
         public void UpdateLayout(PageBase page, BlockDiagram blockDiagram, bool keepPositions)
         {
@@ -260,6 +260,7 @@ namespace DriveWorksEZ.Screens
                         block.Position = new Point(LayoutOrigin.X + columnBlocks.Key * LayoutColumnWidth, LayoutOrigin.Y + row++ * LayoutRowHeight);
                     }
                 }
+                MarkProjectChanged();
             }
 
             if (blockDiagram != null)

@@ -91,12 +91,13 @@ namespace DriveWorksEZ.Utilities
         }
 
         /// <summary>
-        /// Points the diagram's subroutine output block (the block with a negative ID) at the page's output block.
+        /// Points the diagram's subroutine output block (the block with an ID below -OutputBlockIdOffset) at the page's
+        /// output block; subroutine blocks (negative IDs above it) stay as they are.
         /// </summary>
         public static string UpdateSubroutineDiagram(string diagram, SubroutinePage page)
         {
             var root = XElement.Parse(diagram);
-            foreach (var info in BlockInfos(root).Where(i => (int)i.Attribute(BlockIdKey) < 0))
+            foreach (var info in BlockInfos(root).Where(i => (int)i.Attribute(BlockIdKey) < -SubroutinePage.OutputBlockIdOffset))
             {
                 info.SetAttributeValue(BlockIdKey, page.OutputBlock.BlockId);
             }

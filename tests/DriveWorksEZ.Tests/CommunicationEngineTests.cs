@@ -25,6 +25,8 @@ namespace DriveWorksEZ.Tests
 			Assert.Equal(new byte[] { 0x03, 0x02, 0x00, 0x2A }, ModbusFrame.ReadRtuReply(new MemoryStream(reply)));
 			reply[^1] ^= 0xFF;
 			Assert.Null(ModbusFrame.ReadRtuReply(new MemoryStream(reply)));
+			// A write's reply echoes its address and value.
+			Assert.Equal(ModbusFrame.WriteSingle(5, 7), ModbusFrame.ReadRtuReply(new MemoryStream(ModbusFrame.ToRtu(1, ModbusFrame.WriteSingle(5, 7)))));
 		}
 
 		[Fact]
@@ -68,9 +70,9 @@ namespace DriveWorksEZ.Tests
 		}
 
 		[Fact]
-		public void Read_DriveNeverAnswers_ThrowsConnectionTimeout()
+		public void Request_DriveAnswersLate_TimesOutAndLateRepliesArePassedOver()
 		{
-			// Accepts the connection but never answers.
+			// Accepts the connection and answers only after the requests timed out.
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			try
@@ -78,8 +80,13 @@ namespace DriveWorksEZ.Tests
 				var engine = new CommunicationEngine { Port = ((IPEndPoint)listener.LocalEndpoint).Port };
 				engine.Initialize(new ConnectionInitializationProperties { ConnectionMethod = ConnectionMethod.Ethernet });
 				Assert.True(engine.Connect(new ConnectionInfo("127.0.0.1", 1, 200)));
+				using var drive = listener.AcceptTcpClient();
 				Assert.Throws<ConnectionTimeoutException>(() => engine.GetRegisterValue(0x0020, false, out _, false));
 				Assert.False(engine.SetRegisterValue(0x0020, false, 1));
+
+				// The late replies to both are passed over for the reply to the next request.
+				drive.GetStream().Write(ModbusFrame.ToTcp(1, 1, new byte[] { 0x03, 0x02, 0x00, 0x09 }).Concat(ModbusFrame.ToTcp(2, 1, ModbusFrame.WriteSingle(0x0020, 1))).Concat(ModbusFrame.ToTcp(3, 1, ModbusFrame.WriteSingle(0x0020, 2))).ToArray());
+				Assert.True(engine.SetRegisterValue(0x0020, false, 2));
 				engine.Deinitialize();
 			}
 			finally

@@ -112,13 +112,15 @@ namespace DriveWorksEZ.Tests
 		public void Decompile_CompiledProgramWithSubroutineAndTemporaryRegister_GivesDiagramBack()
 		{
 			// IN1 feeds the same input of two AND blocks, so the first one's input goes through a temporary register.
+			// OUT2, fed first, is numbered after the operation blocks.
 			var in1 = Place(In1, 1);
 			var andA = Place(And, 2);
 			var sub = Place(Sub, 3);
 			var andB = Place(And, 4);
-			var out1 = Place(Out1, 5);
-			var page = new BlockGroup(1, false, new IBlock[] { in1, andA, sub, andB, out1 },
-				new[] { Link(in1, andA, 31), Link(in1, andB, 31), Link(sub, andA, 32), Link(andA, andB, 32), Link(andB, out1) });
+			var out2 = Place(Out2, 5);
+			var out1 = Place(Out1, 6);
+			var page = new BlockGroup(1, false, new IBlock[] { in1, andA, sub, andB, out2, out1 },
+				new[] { Link(in1, out2), Link(in1, andA, 31), Link(in1, andB, 31), Link(sub, andA, 32), Link(andA, andB, 32), Link(andB, out1) });
 			var subIn = Place(In2, 1);
 			var subOut = Place(SubOut, 2);
 			var subroutinePage = new BlockGroup(2, true, new IBlock[] { subIn, subOut }, new[] { Link(subIn, subOut) });

@@ -54,12 +54,13 @@ namespace DriveWorksEZ.Tests
 		private static UpdateRequest Request(string version) => new UpdateRequest(version, 7, "en-US", Guid.NewGuid());
 
 		[Fact]
-		public async Task CheckReadsNewerVersionAndItsChangeLog()
+		public async Task CheckFindsNewerVersionOnlyForOlderOne()
 		{
 			UpdateInformation old = await engine.CheckForUpdateAsync(Request("1.1.0"));
 			Assert.True(old.IsUpdateAvailable);
 			Assert.Equal("1.2.0", old.LatestVersion);
 			Assert.Equal("Faster compile.", old.ChangeLog);
+			Assert.False((await engine.CheckForUpdateAsync(Request("1.2.0"))).IsUpdateAvailable);
 		}
 
 		[Fact]
@@ -96,6 +97,14 @@ namespace DriveWorksEZ.Tests
 			Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), information.FileName)));
 			await serve;
 			listener.Stop();
+		}
+
+		[Fact]
+		public async Task VerifyRecordsGuidOnce()
+		{
+			UpdateRequest request = Request("1.1.0");
+			Assert.True(await engine.VerifyDownloadAsync(request));
+			Assert.False(await engine.VerifyDownloadAsync(request));
 		}
 
 		[Fact]

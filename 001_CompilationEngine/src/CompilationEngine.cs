@@ -37,7 +37,7 @@ namespace Compilation.Engine
 		/// </summary>
 		public bool Initialize(IEnumerable<IBlock> templateBlocks, IEnumerable<ISpecialConnection> tempRegisters, IEnumerable<string> connectionParamIds)
 		{
-			this.referenceBlocks = new ReferenceBlocks(templateBlocks);
+			this.referenceBlocks = new ReferenceBlocks(GetBlockMap(templateBlocks, Enumerable.Empty<IBlockLink>(), 0));
 
 			// Initialize our special connections arrays.
 			specialConnections = tempRegisters.ToList();

@@ -1,4 +1,3 @@
-using DriveWorksEZ.Base;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -10,29 +9,13 @@ namespace Compilation.Engine
 	/// </summary>
 	public class ReferenceBlocks
 	{
-		private readonly List<Block> blocks = new List<Block>();
+		private readonly List<Block> blocks;
 
 		private readonly Dictionary<(int BlockId, int PortId), int> usedPorts = new Dictionary<(int BlockId, int PortId), int>();
 
-		public ReferenceBlocks(IEnumerable<IBlock> templateBlocks)
+		public ReferenceBlocks(List<Block> blocks)
 		{
-			foreach (var template in templateBlocks)
-			{
-				var block = new Block(template.Id, 0, template.DisplayName, template.UseOnce, template.Position, 0);
-				foreach (var port in template.Ports)
-				{
-					var referencePort = new Port(port.Id, port.Type, port.Number, port.Value, port.Description, block);
-					if (port.Type.IsOutputPort())
-					{
-						block.OutputPort ??= referencePort;
-					}
-					else if (port.Type.IsInputPort())
-					{
-						(block.InputPorts ??= new List<Port>()).Add(referencePort);
-					}
-				}
-				blocks.Add(block);
-			}
+			this.blocks = blocks;
 		}
 
 		public Block GetReferenceBlock(int blockId)

@@ -17,8 +17,6 @@ namespace Database.Engine
 
 		private DriveModelDatabase database;
 
-		private DriveModel driveModel;
-
 		private string driveModelDirectory;
 
 		private List<IBlock> blocks;
@@ -57,7 +55,6 @@ namespace Database.Engine
 			loaded.DriveModel.HelpFile = Path.Combine(directory, "Help", loaded.DriveModel.HelpFile);
 
 			database = loaded;
-			this.driveModel = loaded.DriveModel;
 			driveModelDirectory = modelDirectory;
 			blocks = loaded.Blocks.Where(b => b.MinPlatform <= platformNumber).ToList<IBlock>();
 			return true;
@@ -66,14 +63,13 @@ namespace Database.Engine
 		public void Deinitialize()
 		{
 			database = null;
-			driveModel = null;
 			driveModelDirectory = null;
 			blocks = null;
 		}
 
 		public DriveModel GetDriveModelInfo()
 		{
-			return driveModel;
+			return database?.DriveModel;
 		}
 
 		public string GetDriveModelDirectory()

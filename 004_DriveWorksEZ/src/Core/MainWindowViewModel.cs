@@ -154,19 +154,26 @@ namespace DriveWorksEZ.Core
         /// </summary>
         public void Join(ProgrammingViewModel screen)
         {
-            screen.OpenNewProjectPopup += ShowNewProjectPopup;
-            screen.OpenProjectPropertiesPopup += ShowProjectPropertiesPopup;
-            screen.OpenConnectionSettingsPopup += ShowConnectionSettingsPopup;
-            screen.OpenSearchPopupRequested += ShowSearchPopup;
-            screen.OpenUploadPopup += ShowUploadPopup;
-            screen.OpenAboutDwezPopup += ShowAboutPopup;
-            screen.CheckForUpdatesRequest += ShowCheckForUpdatesPopup;
-            screen.RenamePopup += ShowRenamePopup;
-            screen.SubroutinePopup += ShowSubroutinePopup;
-            screen.OpenAddNewUserPopup += ShowAddUserPopup;
-            screen.OpenRemoveUserPopup += ShowRemoveUserPopup;
-            screen.OpenExportPopup += ShowExportPopup;
-            screen.OpenExcelExportPopup += ShowExcelExportPopup;
+            // Each request shows its popup; the popup's result comes back through the events of its view model.
+            screen.OpenNewProjectPopup += (sender, e) => Show(NewProjectViewModel);
+            screen.OpenProjectPropertiesPopup += (sender, e) => Show(ProjectPropertiesViewModel);
+            screen.OpenConnectionSettingsPopup += (sender, e) => Show(CommunicationSetupViewModel);
+            screen.OpenSearchPopupRequested += (sender, e) => Show(SearchViewModel);
+            screen.OpenUploadPopup += (sender, e) => Show(UploadViewModel);
+            screen.OpenAboutDwezPopup += (sender, e) => Show(AboutViewModel);
+            screen.CheckForUpdatesRequest += (sender, e) => Show(UpdateViewModel);
+            screen.RenamePopup += (sender, e) => Show(RenamePopupViewModel, () => RenamePopupViewModel.Initialize(e));
+            // Export of the current subroutine page when true, import when false.
+            screen.SubroutinePopup += (sender, isExport) =>
+            {
+                ImportExportSubroutineViewModel.IsExport = isExport;
+                Show(ImportExportSubroutineViewModel);
+            };
+            screen.OpenAddNewUserPopup += (sender, e) => Show(AddRemoveUserViewModel, () => AddRemoveUserViewModel.Initialize(false));
+            screen.OpenRemoveUserPopup += (sender, e) => Show(AddRemoveUserViewModel, () => AddRemoveUserViewModel.Initialize(true));
+            // The PDF or Excel export of the project report; the sender is the programming screen's view model.
+            screen.OpenExportPopup += (sender, e) => Show(ExportViewModel, () => ExportViewModel.Initialize(sender, false));
+            screen.OpenExcelExportPopup += (sender, e) => Show(ExportViewModel, () => ExportViewModel.Initialize(sender, true));
 
             // A new project replaces the open one once that is closed.
             ProjectInfoCreated += async (sender, projectInfo) =>
@@ -210,74 +217,11 @@ namespace DriveWorksEZ.Core
         }
 
         /// <summary>
-        /// Shows the New Project popup (the handler of the programming screen's OpenNewProjectPopup).
+        /// Sets the popup up (by its own Initialize unless given another) and shows it.
         /// </summary>
-        public void ShowNewProjectPopup(object sender, EventArgs e)
+        private void Show(PopupViewModel popup, Action initialize = null)
         {
-            NewProjectViewModel.Initialize();
-            ActivePopup = NewProjectViewModel;
-        }
-
-        // The handlers of the programming screen's Open...Popup events; each popup's result comes back through the
-        // events of its view model.
-
-        public void ShowProjectPropertiesPopup(object sender, EventArgs e) => Show(ProjectPropertiesViewModel);
-
-        public void ShowConnectionSettingsPopup(object sender, EventArgs e) => Show(CommunicationSetupViewModel);
-
-        public void ShowSearchPopup(object sender, EventArgs e) => Show(SearchViewModel);
-
-        public void ShowUploadPopup(object sender, EventArgs e) => Show(UploadViewModel);
-
-        public void ShowAboutPopup(object sender, EventArgs e) => Show(AboutViewModel);
-
-        public void ShowCheckForUpdatesPopup(object sender, EventArgs e) => Show(UpdateViewModel);
-
-        public void ShowRenamePopup(object sender, RenamePopupEventArgs e)
-        {
-            RenamePopupViewModel.Initialize(e);
-            ActivePopup = RenamePopupViewModel;
-        }
-
-        /// <summary>
-        /// Shows the subroutine popup: export of the current subroutine page when true, import when false.
-        /// </summary>
-        public void ShowSubroutinePopup(object sender, bool isExport)
-        {
-            ImportExportSubroutineViewModel.IsExport = isExport;
-            Show(ImportExportSubroutineViewModel);
-        }
-
-        public void ShowAddUserPopup(object sender, EventArgs e)
-        {
-            AddRemoveUserViewModel.Initialize(false);
-            ActivePopup = AddRemoveUserViewModel;
-        }
-
-        public void ShowRemoveUserPopup(object sender, EventArgs e)
-        {
-            AddRemoveUserViewModel.Initialize(true);
-            ActivePopup = AddRemoveUserViewModel;
-        }
-
-        /// <summary>
-        /// Shows the PDF export of the project report; the sender is the programming screen's view model.
-        /// </summary>
-        public void ShowExportPopup(object sender, EventArgs e)
-        {
-            ExportViewModel.Initialize(sender, false);
-            ActivePopup = ExportViewModel;
-        }
-
-        public void ShowExcelExportPopup(object sender, EventArgs e)
-        {
-            ExportViewModel.Initialize(sender, true);
-            ActivePopup = ExportViewModel;
-        }
-
-        private void Show(PopupViewModel popup)
-        {
-            popup.Initialize();
+            (initialize ?? popup.Initialize)();
             ActivePopup = popup;
         }
 

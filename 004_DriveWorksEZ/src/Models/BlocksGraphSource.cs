@@ -14,7 +14,10 @@ namespace DriveWorksEZ.Models
     /// </summary>
     public class BlocksGraphSource : ObservableGraphSourceBase<NodeViewModelBase, BlockLinkModel>
     {
-        private const string BlockIdKey = "BlockId";
+        /// <summary>
+        /// The key under which a block shape's saved values hold its template block's ID.
+        /// </summary>
+        internal const string BlockIdKey = "BlockId";
         private const string NumberKey = "Number";
         private const string UserCommentKey = "UserComment";
         private const string CommentKey = "Comment";

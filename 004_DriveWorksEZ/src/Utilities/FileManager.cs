@@ -97,9 +97,9 @@ namespace DriveWorksEZ.Utilities
         public static string UpdateSubroutineDiagram(string diagram, SubroutinePage page)
         {
             var root = XElement.Parse(diagram);
-            foreach (var info in BlockInfos(root).Where(i => (int)i.Attribute(BlockIdKey) < -SubroutinePage.OutputBlockIdOffset))
+            foreach (var info in BlockInfos(root).Where(i => (int)i.Attribute(BlocksGraphSource.BlockIdKey) < -SubroutinePage.OutputBlockIdOffset))
             {
-                info.SetAttributeValue(BlockIdKey, page.OutputBlock.BlockId);
+                info.SetAttributeValue(BlocksGraphSource.BlockIdKey, page.OutputBlock.BlockId);
             }
             return root.ToString(SaveOptions.DisableFormatting);
         }
@@ -109,7 +109,7 @@ namespace DriveWorksEZ.Utilities
         /// </summary>
         public static IEnumerable<int> GetBlockIds(string diagram)
         {
-            return BlockInfos(XElement.Parse(diagram)).Select(i => (int)i.Attribute(BlockIdKey)).Distinct();
+            return BlockInfos(XElement.Parse(diagram)).Select(i => (int)i.Attribute(BlocksGraphSource.BlockIdKey)).Distinct();
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace DriveWorksEZ.Utilities
         public static string RemoveMissingBlocks(string diagram, List<int> missingBlocks)
         {
             var root = XElement.Parse(diagram);
-            var shapes = BlockInfos(root).Where(i => missingBlocks.Contains((int)i.Attribute(BlockIdKey))).Select(i => i.Parent).ToList();
+            var shapes = BlockInfos(root).Where(i => missingBlocks.Contains((int)i.Attribute(BlocksGraphSource.BlockIdKey))).Select(i => i.Parent).ToList();
             var shapeIds = shapes.Select(s => (string)s.Attribute("Id")).ToList();
             root.Elements("Connection")
                 .Where(c => shapeIds.Contains((string)c.Attribute("Source")) || shapeIds.Contains((string)c.Attribute("Target")))
@@ -166,16 +166,11 @@ namespace DriveWorksEZ.Utilities
         }
 
         /// <summary>
-        /// The key under which a block shape's serialization info holds its template block's ID.
-        /// </summary>
-        private const string BlockIdKey = "BlockId";
-
-        /// <summary>
         /// The serialization info of the diagram's shapes that are blocks.
         /// </summary>
         private static IEnumerable<XElement> BlockInfos(XElement diagram)
         {
-            return diagram.Elements("Shape").Select(s => s.Element("Info")).Where(i => i?.Attribute(BlockIdKey) != null);
+            return diagram.Elements("Shape").Select(s => s.Element("Info")).Where(i => i?.Attribute(BlocksGraphSource.BlockIdKey) != null);
         }
 
         private static XElement WritePage(PageBase page, string diagram)

@@ -72,8 +72,6 @@ namespace Telerik.Windows.Diagrams.Core
 		IEnumerable<T> SelectedItems { get; }
 
 		void SelectItems(IEnumerable<T> items, bool addToExistingSelection);
-
-		void ClearSelection();
 	}
 
 	public interface IUndoRedoService
@@ -95,8 +93,6 @@ namespace Telerik.Windows.Diagrams.Core
 		void Redo();
 
 		void RemoveCommand(ICommand command);
-
-		void Clear();
 	}
 
 	/// <summary>
@@ -189,12 +185,6 @@ namespace Telerik.Windows.Diagrams.Core
 		{
 			undoStack.Remove(command);
 			redoStack.Remove(command);
-		}
-
-		public void Clear()
-		{
-			undoStack.Clear();
-			redoStack.Clear();
 		}
 
 		private void Move(List<ICommand> from, List<ICommand> to, bool undo)

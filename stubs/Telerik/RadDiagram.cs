@@ -37,9 +37,7 @@ namespace Telerik.Windows.Controls
 
 		public static readonly RoutedEvent SelectionChangedEvent = EventManager.RegisterRoutedEvent(nameof(SelectionChanged), RoutingStrategy.Bubble, typeof(SelectionChangedEventHandler), typeof(RadDiagram));
 		public static readonly RoutedEvent CommandExecutedEvent = Event<CommandRoutedEventArgs>(nameof(CommandExecuted));
-		public static readonly RoutedEvent ShapeSerializedEvent = Event<ShapeSerializationRoutedEventArgs>(nameof(ShapeSerialized));
 		public static readonly RoutedEvent ShapeDeserializedEvent = Event<ShapeSerializationRoutedEventArgs>(nameof(ShapeDeserialized));
-		public static readonly RoutedEvent ConnectionSerializedEvent = Event<ConnectionSerializationRoutedEventArgs>(nameof(ConnectionSerialized));
 		public static readonly RoutedEvent ConnectionDeserializedEvent = Event<ConnectionSerializationRoutedEventArgs>(nameof(ConnectionDeserialized));
 
 		private const double SmallNudge = 1;
@@ -57,7 +55,6 @@ namespace Telerik.Windows.Controls
 			selection = new SelectionService(OnSelectionChanged);
 			UndoRedoService = new UndoRedoService(command => RaiseEvent(new CommandRoutedEventArgs(CommandExecutedEvent, command)));
 			ServiceLocator.Register<ISelectionService<IDiagramItem>>(selection);
-			ServiceLocator.Register(UndoRedoService);
 		}
 
 		public event SelectionChangedEventHandler SelectionChanged { add => AddHandler(SelectionChangedEvent, value); remove => RemoveHandler(SelectionChangedEvent, value); }
@@ -67,11 +64,7 @@ namespace Telerik.Windows.Controls
 		/// </summary>
 		public event EventHandler<CommandRoutedEventArgs> CommandExecuted { add => AddHandler(CommandExecutedEvent, value); remove => RemoveHandler(CommandExecutedEvent, value); }
 
-		public event EventHandler<ShapeSerializationRoutedEventArgs> ShapeSerialized { add => AddHandler(ShapeSerializedEvent, value); remove => RemoveHandler(ShapeSerializedEvent, value); }
-
 		public event EventHandler<ShapeSerializationRoutedEventArgs> ShapeDeserialized { add => AddHandler(ShapeDeserializedEvent, value); remove => RemoveHandler(ShapeDeserializedEvent, value); }
-
-		public event EventHandler<ConnectionSerializationRoutedEventArgs> ConnectionSerialized { add => AddHandler(ConnectionSerializedEvent, value); remove => RemoveHandler(ConnectionSerializedEvent, value); }
 
 		public event EventHandler<ConnectionSerializationRoutedEventArgs> ConnectionDeserialized { add => AddHandler(ConnectionDeserializedEvent, value); remove => RemoveHandler(ConnectionDeserializedEvent, value); }
 
@@ -133,34 +126,6 @@ namespace Telerik.Windows.Controls
 		public void DeselectAll() => selection.ClearSelection();
 
 		/// <summary>
-		/// Removes the selected nodes, the selected links and the links of the selected nodes from the graph source, undoably.
-		/// </summary>
-		public virtual void Delete()
-		{
-			var source = Source;
-			var shapes = selection.SelectedItems.OfType<IShape>().ToList();
-			var nodes = shapes.Select(s => s.Content).ToList();
-			var links = Connections.Where(c => selection.SelectedItems.Contains(c) || shapes.Contains(c.Source) || shapes.Contains(c.Target))
-				.Select(c => c.Content).OfType<ILink>().ToList();
-			if (source == null || nodes.Count + links.Count == 0)
-			{
-				return;
-			}
-
-			UndoRedoService.ExecuteCommand(new UndoableDelegateCommand("Delete",
-				_ =>
-				{
-					links.ForEach(source.RemoveLink);
-					nodes.ForEach(source.RemoveItem);
-				},
-				_ =>
-				{
-					nodes.ForEach(source.AddNode);
-					links.ForEach(source.AddLink);
-				}, null));
-		}
-
-		/// <summary>
 		/// Sets the zoom and asks the item's shape to be brought into view.
 		/// </summary>
 		public void BringIntoView(object item, double zoom, bool animate)
@@ -180,7 +145,7 @@ namespace Telerik.Windows.Controls
 		public string Save() => Serialize(Shapes, Connections);
 
 		/// <summary>
-		/// Saves the shapes and connections as XML, raising ShapeSerialized and ConnectionSerialized for each.
+		/// Saves the shapes and connections as XML, with what the graph source adds of each.
 		/// </summary>
 		protected string Serialize(IEnumerable<IShape> shapes, IEnumerable<IConnection> connections)
 		{
@@ -189,7 +154,6 @@ namespace Telerik.Windows.Controls
 			{
 				var info = new SerializationInfo();
 				Source?.SerializeNode(shape.Content, info);
-				RaiseEvent(new ShapeSerializationRoutedEventArgs(ShapeSerializedEvent, shape, info));
 				var element = Write("Shape", shape, info);
 				element.SetAttributeValue("Position", shape.Position.ToString(Invariant));
 				root.Add(element);
@@ -199,7 +163,6 @@ namespace Telerik.Windows.Controls
 			{
 				var info = new SerializationInfo();
 				Source?.SerializeLink(connection.Content as ILink, info);
-				RaiseEvent(new ConnectionSerializationRoutedEventArgs(ConnectionSerializedEvent, connection, info));
 				var element = Write("Connection", connection, info);
 				element.SetAttributeValue("Source", connection.Source?.Id);
 				element.SetAttributeValue("Target", connection.Target?.Id);

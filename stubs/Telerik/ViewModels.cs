@@ -73,34 +73,15 @@ namespace Telerik.Windows.Controls.Diagrams.Extensions.ViewModels
 
 	public class LinkViewModelBase<T> : GraphItemViewModelBase, ILink where T : NodeViewModelBase
 	{
-		private T source;
-		private T target;
-
 		public LinkViewModelBase(T source, T target)
 		{
-			this.source = source;
-			this.target = target;
+			Source = source;
+			Target = target;
 		}
 
-		public T Source
-		{
-			get => source;
-			set
-			{
-				source = value;
-				OnPropertyChanged();
-			}
-		}
+		public T Source { get; }
 
-		public T Target
-		{
-			get => target;
-			set
-			{
-				target = value;
-				OnPropertyChanged();
-			}
-		}
+		public T Target { get; }
 
 		object ILink.Source => Source;
 

@@ -128,7 +128,7 @@ namespace DriveWorksEZ.CustomControls
         /// Removes the selected items and the links of the selected blocks as one command, and reports each template
         /// whose last block in the project went.
         /// </summary>
-        public override void Delete()
+        public void Delete()
         {
             var source = Source;
             var selected = Selection.SelectedItems.ToList();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
+using DriveWorksEZ.Utilities;
 using Telerik.Windows.Controls.Diagrams.Extensions.ViewModels;
 using Telerik.Windows.Diagrams.Core;
 
@@ -66,7 +67,7 @@ namespace DriveWorksEZ.Models
                 var used = new HashSet<int>(InternalItems.OfType<BlockModel>().Select(b => b.Number));
                 if (!UseExistingBlockNumbers || block.Number <= 0 || used.Contains(block.Number))
                 {
-                    block.Number = Enumerable.Range(1, used.Count + 1).First(n => !used.Contains(n));
+                    block.Number = ListManager.GetNextNumber(used);
                 }
             }
 

@@ -36,8 +36,7 @@ namespace DriveWorksEZ.Tests
 			using var container = new CompositionContainer(new AssemblyCatalog(typeof(ICommunicationEngine).Assembly));
 			var database = container.GetExportedValue<IDatabaseEngine>();
 			var parameters = container.GetExportedValue<IParameterEngine>();
-			Assert.True(database.Initialize(Directories.GetAppDriveModelsDirectoryPath(), "PX500", "2"));
-			Assert.True(parameters.Initialize(database.GetDriveModelDirectory(), database.GetDriveModelInfo().ParameterDllName));
+			DriveModelDataTests.Load(database, parameters, "2");
 			var status = database.GetStatusParameterNames().ToDictionary(p => p.Key, p => p.Value);
 			var engine = container.GetExportedValue<ICommunicationEngine>();
 			Assert.Equal(CommunicationInitializeResult.SUCCESS, engine.Initialize(new ConnectionInitializationProperties { ConnectionMethod = ConnectionMethod.Simulation }));

@@ -35,8 +35,25 @@ namespace DriveWorksEZ.Tests
 		public Dictionary<string, int> AnalogOutputParameterIdsAndValues => new Dictionary<string, int>();
 	}
 
-	public record TestLink(IBlock SourceBlock, IPort SourcePort, IBlock TargetBlock, IPort TargetPort) : IBlockLink
+	// A class, not a record: the drive engine keys live data by link while it sets LiveData.
+	public class TestLink : IBlockLink
 	{
+		public TestLink(IBlock sourceBlock, IPort sourcePort, IBlock targetBlock, IPort targetPort)
+		{
+			SourceBlock = sourceBlock;
+			SourcePort = sourcePort;
+			TargetBlock = targetBlock;
+			TargetPort = targetPort;
+		}
+
+		public IBlock SourceBlock { get; }
+
+		public IPort SourcePort { get; }
+
+		public IBlock TargetBlock { get; }
+
+		public IPort TargetPort { get; }
+
 		public string LiveData { get; set; }
 	}
 

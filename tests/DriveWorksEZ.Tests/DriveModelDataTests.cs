@@ -30,7 +30,12 @@ namespace DriveWorksEZ.Tests
 			parameters = container.GetExportedValue<IParameterEngine>();
 		}
 
-		private void Load(string platform)
+		private void Load(string platform) => Load(database, parameters, platform);
+
+		/// <summary>
+		/// Loads the shipped model on a platform into the database and parameter engines.
+		/// </summary>
+		internal static void Load(IDatabaseEngine database, IParameterEngine parameters, string platform)
 		{
 			Assert.True(database.Initialize(ModelsDirectory, Model, platform));
 			Assert.True(parameters.Initialize(database.GetDriveModelDirectory(), database.GetDriveModelInfo().ParameterDllName));
@@ -138,22 +143,12 @@ namespace DriveWorksEZ.Tests
 		public void DiagramOfShippedBlocksCompilesIntoTheModelsConnectionParameters()
 		{
 			Load("2");
-			var compiler = new CompilationEngine();
-			compiler.Initialize(database.GetBlocks(), database.GetSpecialConnections(), database.GetConnectionParameterIds());
-			// Terminal S1 -> NOT -> relay M1.
-			var input = Place(database, 1, 1);
-			var not = Place(database, 11, 2);
-			var output = Place(database, 20, 3);
-			var links = new List<IBlockLink> { new Link(input, 1, not, 1), new Link(not, 2, output, 1) };
-			var groups = new List<BlockGroup> { new BlockGroup(1, false, new[] { input, not, output }, links) };
 
-			Assert.Empty(compiler.PreCompile(groups));
-			var result = compiler.CompileConnections(groups, database.GetDriveModelInfo().MaxStdConnections, 2, 0);
+			var (blocks, result) = CompileNotDiagram(new CompilationEngine(), database);
 
-			Assert.True(result.Successful);
 			var ids = database.GetConnectionParameterIds().ToList();
 			Assert.Equal(ids.Take(4), result.CompiledConnectors.Select(c => c.ParameterId));
-			Assert.Equal(new[] { input.Ports.Single().Value, not.Ports.First().Value, not.Ports.Last().Value, output.Ports.Single().Value },
+			Assert.Equal(new[] { blocks[0].Ports.Single().Value, blocks[1].Ports.First().Value, blocks[1].Ports.Last().Value, blocks[2].Ports.Single().Value },
 				result.CompiledConnectors.Select(c => c.RegisterValue));
 			Assert.Equal(2, result.CompiledConnections.Count);
 			Assert.Equal(ids[4], result.NextAvailableRegister);
@@ -162,31 +157,30 @@ namespace DriveWorksEZ.Tests
 			Assert.Equal(Enumerable.Range(registers[0], 5), registers);
 		}
 
-		internal static IBlock Place(IDatabaseEngine database, int templateId, int number)
+		/// <summary>
+		/// Compiles terminal S1 -> NOT -> relay M1 of the loaded model's template blocks, as the program's compile does.
+		/// </summary>
+		internal static (IBlock[] Blocks, CompilationResult Result) CompileNotDiagram(ICompilationEngine compiler, IDatabaseEngine database)
+		{
+			compiler.Initialize(database.GetBlocks(), database.GetSpecialConnections(), database.GetConnectionParameterIds());
+			var blocks = new[] { Place(database, 1, 1), Place(database, 11, 2), Place(database, 20, 3) };
+			var links = new List<IBlockLink> { Link(blocks[0], 1, blocks[1], 1), Link(blocks[1], 2, blocks[2], 1) };
+			var groups = new List<BlockGroup> { new BlockGroup(1, false, blocks, links) };
+			Assert.Empty(compiler.PreCompile(groups));
+			var result = compiler.CompileConnections(groups, database.GetDriveModelInfo().MaxStdConnections, 4, 0);
+			Assert.True(result.Successful);
+			return (blocks, result);
+		}
+
+		private static IBlock Place(IDatabaseEngine database, int templateId, int number)
 		{
 			var template = (DatabaseBlock)database.GetBlocks().Single(b => b.Id == templateId);
 			return new DatabaseBlock { Id = template.Id, Number = number, DisplayName = template.DisplayName, UseOnce = template.UseOnce, Position = new PointF(100 * number, 100), Ports = template.Ports };
 		}
 
-		internal class Link : IBlockLink
+		private static TestLink Link(IBlock source, int sourcePortId, IBlock target, int targetPortId)
 		{
-			public Link(IBlock source, int sourcePortId, IBlock target, int targetPortId)
-			{
-				SourceBlock = source;
-				SourcePort = source.Ports.Single(p => p.Id == sourcePortId);
-				TargetBlock = target;
-				TargetPort = target.Ports.Single(p => p.Id == targetPortId);
-			}
-
-			public IBlock SourceBlock { get; }
-
-			public IBlock TargetBlock { get; }
-
-			public IPort SourcePort { get; }
-
-			public IPort TargetPort { get; }
-
-			public string LiveData { get; set; }
+			return new TestLink(source, source.Ports.Single(p => p.Id == sourcePortId), target, target.Ports.Single(p => p.Id == targetPortId));
 		}
 	}
 }

@@ -46,9 +46,8 @@ namespace DriveWorksEZ.Tests
 			parameters = container.GetExportedValue<IParameterEngine>();
 			communication = container.GetExportedValue<ICommunicationEngine>();
 			engine = container.GetExportedValue<IDriveStateEngine>();
-			Assert.True(database.Initialize(Directories.GetAppDriveModelsDirectoryPath(), "PX500", "2"));
+			DriveModelDataTests.Load(database, parameters, "2");
 			model = database.GetDriveModelInfo();
-			Assert.True(parameters.Initialize(database.GetDriveModelDirectory(), model.ParameterDllName));
 			// A numeric status entry is a register, any other a parameter of the model.
 			foreach (var pair in database.GetStatusParameterNames())
 			{
@@ -75,15 +74,7 @@ namespace DriveWorksEZ.Tests
 		/// </summary>
 		protected (CompilationResult, List<ParameterInfo>) CompileAndSave()
 		{
-			var compiler = container.GetExportedValue<ICompilationEngine>();
-			compiler.Initialize(database.GetBlocks(), database.GetSpecialConnections(), database.GetConnectionParameterIds());
-			var blocks = new[] { DriveModelDataTests.Place(database, 1, 1), DriveModelDataTests.Place(database, 11, 2), DriveModelDataTests.Place(database, 20, 3) };
-			var links = new List<IBlockLink> { new DriveModelDataTests.Link(blocks[0], 1, blocks[1], 1), new DriveModelDataTests.Link(blocks[1], 2, blocks[2], 1) };
-			var groups = new List<BlockGroup> { new BlockGroup(1, false, blocks, links) };
-			Assert.Empty(compiler.PreCompile(groups));
-			var result = compiler.CompileConnections(groups, model.MaxStdConnections, 4, 0);
-			Assert.True(result.Successful);
-
+			var (blocks, result) = DriveModelDataTests.CompileNotDiagram(container.GetExportedValue<ICompilationEngine>(), database);
 			var templates = database.GetBlocks().Where(b => blocks.Any(p => p.Id == b.Id)).ToList();
 			var related = parameters.GetAllParameterInfo(templates.SelectMany(b => b.ParameterIds)).ToList();
 			foreach (var hidden in templates.SelectMany(b => b.HiddenParameterIdsAndValues))

@@ -36,24 +36,12 @@ namespace DriveWorksEZ.Tests
 	}
 
 	// A class, not a record: the drive engine keys live data by link while it sets LiveData.
-	public class TestLink : IBlockLink
+	public class TestLink(IBlock sourceBlock, IPort sourcePort, IBlock targetBlock, IPort targetPort) : IBlockLink
 	{
-		public TestLink(IBlock sourceBlock, IPort sourcePort, IBlock targetBlock, IPort targetPort)
-		{
-			SourceBlock = sourceBlock;
-			SourcePort = sourcePort;
-			TargetBlock = targetBlock;
-			TargetPort = targetPort;
-		}
-
-		public IBlock SourceBlock { get; }
-
-		public IPort SourcePort { get; }
-
-		public IBlock TargetBlock { get; }
-
-		public IPort TargetPort { get; }
-
+		public IBlock SourceBlock => sourceBlock;
+		public IPort SourcePort => sourcePort;
+		public IBlock TargetBlock => targetBlock;
+		public IPort TargetPort => targetPort;
 		public string LiveData { get; set; }
 	}
 

@@ -35,8 +35,13 @@ namespace DriveWorksEZ.Tests
 		public Dictionary<string, int> AnalogOutputParameterIdsAndValues => new Dictionary<string, int>();
 	}
 
-	public record TestLink(IBlock SourceBlock, IPort SourcePort, IBlock TargetBlock, IPort TargetPort) : IBlockLink
+	// A class, not a record: the drive engine keys live data by link while it sets LiveData.
+	public class TestLink(IBlock sourceBlock, IPort sourcePort, IBlock targetBlock, IPort targetPort) : IBlockLink
 	{
+		public IBlock SourceBlock => sourceBlock;
+		public IPort SourcePort => sourcePort;
+		public IBlock TargetBlock => targetBlock;
+		public IPort TargetPort => targetPort;
 		public string LiveData { get; set; }
 	}
 

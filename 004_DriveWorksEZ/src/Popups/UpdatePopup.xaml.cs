@@ -1,5 +1,6 @@
 using DmcLib.Wpf.Commands;
 using DriveWorksEZ.Base;
+using DriveWorksEZ.Screens;
 using DriveWorksEZ.Updater;
 using DriveWorksEZ.Utilities;
 using Peltebex.Web.Common;
@@ -32,11 +33,15 @@ namespace DriveWorksEZ.Popups
         private string _ChangeLog;
         private bool _IsUpdateAvailable;
         private bool _IsDownloading;
-        private double _Percent;
-        private string _Speed;
 
         [Import]
         private IUpdateEngine UpdateEngine { get; set; }
+
+        /// <summary>
+        /// The programming screen's view model, whose AutoUpdatePercent and DownloadSpeed show the download's progress.
+        /// </summary>
+        [Import]
+        public ProgrammingViewModel Programming { get; private set; }
 
         public UpdateViewModel()
         {
@@ -65,18 +70,6 @@ namespace DriveWorksEZ.Popups
         {
             get { return _IsDownloading; }
             private set { SetProperty(ref _IsDownloading, value); }
-        }
-
-        public double Percent
-        {
-            get { return _Percent; }
-            private set { SetProperty(ref _Percent, value); }
-        }
-
-        public string Speed
-        {
-            get { return _Speed; }
-            private set { SetProperty(ref _Speed, value); }
         }
 
         public ICommand DownloadCommand { get; private set; }
@@ -118,10 +111,8 @@ namespace DriveWorksEZ.Popups
         {
             IsDownloading = true;
             Message = CultureManager.GetLocalizedString("Update_DownloadInProgress");
-            UpdateEngine.DownloadProgressUpdated += OnDownloadProgressUpdated;
             var information = await UpdateEngine.GetDownloadInformationAsync(request);
             var result = information == null ? UpdateDownloadResult.Failed : await UpdateEngine.DownloadInstallerAsync(information);
-            UpdateEngine.DownloadProgressUpdated -= OnDownloadProgressUpdated;
             IsDownloading = false;
             CloseCommand.Execute(null);
 
@@ -139,12 +130,6 @@ namespace DriveWorksEZ.Popups
                     MainWindowViewModel.ShowNotificationPopup(NotificationPopupType.AutoUpdateFailed);
                     break;
             }
-        }
-
-        private void OnDownloadProgressUpdated(object sender, DownloadProgressEventArgs e)
-        {
-            Percent = e.Percent;
-            Speed = e.Speed;
         }
     }
 }

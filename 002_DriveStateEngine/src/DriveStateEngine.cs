@@ -268,7 +268,7 @@ namespace DriveState.Engine
                                     }
                                     else if (driveState != DriveState.Offline)
                                     {
-                                        Notify(NotificationPopupType.LiveMonitoringRegisterNotFound);
+                                        Notify(NotificationPopupType.MonitorError);
                                         MonitoringModeEnabled = false;
                                         break;
                                     }
@@ -706,7 +706,7 @@ namespace DriveState.Engine
             var publicProjectMatch = MatchPublicProject();
             if (!MatchCompileMd5() || !publicProjectMatch)
             {
-                Notify(NotificationPopupType.DownloadOnlineFailedDriveRunning);
+                Notify(NotificationPopupType.DriveRunningWhileWriteAction);
                 return false;
             }
             var relatedParameterMatch = MatchRelatedParameters();

@@ -2,9 +2,7 @@ namespace DriveWorksEZ.Base
 {
 	public enum NotificationPopupType
 	{
-		LiveMonitoringRegisterNotFound,
 		HardwareDongle,
-		DownloadOnlineFailedDriveRunning,
 		WritePublicProjFailed,
 		Custom,
 		CompilationFailed,
@@ -79,22 +77,14 @@ namespace DriveWorksEZ.Base
 		RenameDirectory,
 		UpdateFileDeletedOnServer,
 		UnauthorizedFileAccess,
-		IOException,
 		InvalidProjectName,
 		ProjectNameFolderMatch,
-		Errors_Nodes,
-		RelatedParameterOutOfRange,
 		GeneralError_NoLog,
 		ImportingUnsupportedBlocks,
 		GeneralError,
 		ProjectSaveFailed_DirectoryExists,
-		ConnectionErrorWhileCreateProject,
 		ProjectInfo_ProjectNameFlagError,
-		ProjectWasCreatedByDifferentProUser_CannotOpenProject,
-		ProjectWasCreatedByADifferentUser_CannotOpenProject,
-		ConnectionFailedCompilationFalures,
 		ConnectionCantConnectToHardAndSoftParameters,
-		SoftwareDownloadSuccess,
 		SDWFileOutOfDate,
 		EraseAndResetDriveProgramPrompt
 	}

@@ -166,7 +166,7 @@ namespace DriveWorksEZ.Popups
             }
             catch (System.Exception)
             {
-                MainWindowViewModel?.ShowNotificationPopup(Base.NotificationPopupType.IOException);
+                MainWindowViewModel?.ShowNotificationPopup(Base.NotificationPopupType.CreateDirectoryFailed);
                 return;
             }
 
@@ -253,7 +253,7 @@ namespace DriveWorksEZ.Popups
             }
             catch (System.IO.IOException)
             {
-                MainWindowViewModel?.ShowNotificationPopup(Base.NotificationPopupType.IOException);
+                MainWindowViewModel?.ShowNotificationPopup(Base.NotificationPopupType.CreateDirectoryFailed);
                 return;
             }
             // Runs the async command, so the created event is raised through AsyncRelayCommand

@@ -327,7 +327,7 @@ namespace DriveWorksEZ.Screens
                     // the drive parameter. If no selection matches, this becomes null.
                     var oldSelection = bitParam.Selections.FirstOrDefault(s => s.BitSelectionValue == (bitParam.BitMaskValue & baseParamValue));
                     bitParam.SelectedValue = oldSelection;
-                    Notify(NotificationPopupType.RelatedParameterOutOfRange);
+                    Notify(NotificationPopupType.RegisterOutOfRange);
                 }
                 else
                 {

@@ -176,7 +176,7 @@ namespace DriveWorksEZ.Screens
             }
             else
             {
-                this.Notify(NotificationPopupType.ConnectionErrorWhileCreateProject);
+                this.Notify(NotificationPopupType.ModelFileMissing);
 
                 // A failure while closing after a failed initialization is logged, not rethrown.
                 try
@@ -214,7 +214,7 @@ namespace DriveWorksEZ.Screens
                 });
                 if (projectModifiedFlag != ProjectModifiedFlags.NoChange)
                 {
-                    MessageBoxResult promptResult = await this.Prompt(NotificationPopupType.ConnectionUnsavedChanges);
+                    MessageBoxResult promptResult = await this.Prompt(NotificationPopupType.ConvertProject);
 
                     // Cancel leaves drive, platform and properties untouched. No converts without
                     // saving the current project first.

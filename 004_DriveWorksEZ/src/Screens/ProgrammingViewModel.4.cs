@@ -303,8 +303,8 @@ namespace DriveWorksEZ.Screens
             else // User that opened project is on the same license as the primary OR the secondary user(s) wasn't registered on current License.
             {
                 Notify(StaticMethods.IsProUser(Session.UserInfo.PrimaryUser)
-                    ? NotificationPopupType.ProjectWasCreatedByDifferentProUser_CannotOpenProject
-                    : NotificationPopupType.ProjectWasCreatedByADifferentUser_CannotOpenProject);
+                    ? NotificationPopupType.ProFileAuthorizationFailed
+                    : NotificationPopupType.PasswordUnauthorized);
                 userValidated = false;
             }
 

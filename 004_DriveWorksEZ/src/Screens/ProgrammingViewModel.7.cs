@@ -137,7 +137,7 @@ namespace DriveWorksEZ.Screens
             }
             else
             {
-                Notify(NotificationPopupType.ConnectionFailedCompilationFalures);
+                Notify(NotificationPopupType.CompilationFailed);
             }
         }
 

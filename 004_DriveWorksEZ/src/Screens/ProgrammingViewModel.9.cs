@@ -65,7 +65,7 @@ namespace DriveWorksEZ.Screens
                     {
                         Page_BlockSelected(ActivePage, ActivePage.SelectedBlock);
                     }
-                    Notify(NotificationPopupType.SoftwareDownloadSuccess);
+                    Notify(NotificationPopupType.DownloadSuccessful);
                     break;
                 case DownloadResult.DifferentProjectDetected:
                     OutputConsole.Print(CultureManager.GetLocalizedString("Download_DifferentProgramDetected"));

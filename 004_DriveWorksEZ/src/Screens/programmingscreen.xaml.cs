@@ -978,7 +978,7 @@ namespace DriveWorksEZ.Screens
                // Must have a block matching the Output Block Id for this file
                if (blockId < 0 && !isSubroutineOutputBlock && page is SubroutinePage)
                {
-                  GetProgrammingViewModel().MainWindowViewModel.ShowNotificationPopup(NotificationPopupType.Errors_Nodes);
+                  GetProgrammingViewModel().MainWindowViewModel.ShowNotificationPopup(NotificationPopupType.SubroutinesWithinSubroutines);
                   return;
                }
 

@@ -8,6 +8,12 @@ namespace Telerik.Windows.DragDrop
 	{
 		public static readonly RoutedEvent DragInitializeEvent = EventManager.RegisterRoutedEvent("DragInitialize", RoutingStrategy.Bubble, typeof(EventHandler<DragInitializeEventArgs>), typeof(DragDropManager));
 
+		public static readonly DependencyProperty AllowDragProperty = DependencyProperty.RegisterAttached("AllowDrag", typeof(bool), typeof(DragDropManager), new PropertyMetadata(false));
+
+		public static bool GetAllowDrag(DependencyObject element) => (bool)element.GetValue(AllowDragProperty);
+
+		public static void SetAllowDrag(DependencyObject element, bool value) => element.SetValue(AllowDragProperty, value);
+
 		public static readonly RoutedEvent DragDropCompletedEvent = EventManager.RegisterRoutedEvent("DragDropCompleted", RoutingStrategy.Bubble, typeof(EventHandler<DragDropCompletedEventArgs>), typeof(DragDropManager));
 
 		public static void AddDragInitializeHandler(UIElement element, EventHandler<DragInitializeEventArgs> handler) => element.AddHandler(DragInitializeEvent, handler);

@@ -21,6 +21,7 @@ namespace DriveWorksEZ.Models
         private double _SimulatedValue;
         private bool _ForceEnabled;
         private int? _BlockPairGroupId;
+        private string _DisplayName;
 
         public TemplateBlock(IEnumerable<IPort> ports)
         {
@@ -60,7 +61,11 @@ namespace DriveWorksEZ.Models
 
         public int BlockSubTabId { get; set; }
 
-        public string DisplayName { get; set; }
+        public string DisplayName
+        {
+            get { return _DisplayName; }
+            set { SetProperty(ref _DisplayName, value); }
+        }
 
         public string Description { get; set; }
 

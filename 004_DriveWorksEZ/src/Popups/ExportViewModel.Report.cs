@@ -64,15 +64,20 @@ namespace DriveWorksEZ.Popups
                 }
             }
 
+            // Only the active page's diagram is shown: each page is made active and laid out to be drawn, then the
+            // user's page is made active again.
+            var userPage = viewModel.ActivePage;
             foreach (var page in pages)
             {
+                viewModel.ActivePage = page;
                 var diagram = ProgrammingScreen.GetDiagramForPage(page);
-                // Only a diagram laid out on the screen has a size to draw.
+                diagram?.UpdateLayout();
                 if (diagram != null && diagram.ActualWidth >= 1 && diagram.ActualHeight >= 1)
                 {
                     report.Pages.Add(new ReportPage(page.Name, RenderPng(diagram)));
                 }
             }
+            viewModel.ActivePage = userPage;
 
             var failure = IsExcel ? ReportWriter.WriteExcel(report, path) : ReportWriter.WritePdf(report, path);
             if (failure != null)

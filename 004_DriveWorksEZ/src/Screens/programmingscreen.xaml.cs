@@ -617,6 +617,10 @@ namespace DriveWorksEZ.Screens
          }
       }
 
+      private void UndoButton_Click(object sender, RoutedEventArgs e) => RoutedKeyboardCommand(DiagramCommand.Undo);
+
+      private void RedoButton_Click(object sender, RoutedEventArgs e) => RoutedKeyboardCommand(DiagramCommand.Redo);
+
       private void BlockDiagram_OnUnloaded(object sender, RoutedEventArgs e)
       {
          // The dictionaries are static and keyed by diagram instance. Clearing them here drops the

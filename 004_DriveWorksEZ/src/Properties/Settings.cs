@@ -107,15 +107,5 @@ namespace DriveWorksEZ.Properties
         {
             get { return (List<string>)this[nameof(SecondaryUsers)]; }
         }
-
-        /// <summary>
-        /// The user IDs with a pro (paid) licence; the program itself never adds one.
-        /// </summary>
-        [UserScopedSetting]
-        [DefaultSettingValue("<ArrayOfString />")]
-        public List<string> ProUsers
-        {
-            get { return (List<string>)this[nameof(ProUsers)]; }
-        }
     }
 }

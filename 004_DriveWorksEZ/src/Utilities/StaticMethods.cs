@@ -1,5 +1,4 @@
 using DriveWorksEZ.Models;
-using DriveWorksEZ.Properties;
 
 namespace DriveWorksEZ.Utilities
 {
@@ -9,11 +8,12 @@ namespace DriveWorksEZ.Utilities
     public static class StaticMethods
     {
         /// <summary>
-        /// True only for a user ID the user settings list as pro; every other ID, null included, is a standard user.
+        /// Whether a user holds the paid pro licence is the answer of the maker's licence service, which is not rebuilt
+        /// here; so every ID, null included, is a standard user (false).
         /// </summary>
         public static bool IsProUser(string userId)
         {
-            return userId != null && Settings.Default.ProUsers.Contains(userId);
+            return false;
         }
 
         /// <summary>

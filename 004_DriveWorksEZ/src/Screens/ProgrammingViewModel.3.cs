@@ -352,7 +352,8 @@ namespace DriveWorksEZ.Screens
                 await this.TryCloseProject();
           
                 ProjectToOpen = Path.Combine(projectInfo?.Directory, projectInfo?.Name + ".Q2DProj");
-                this.LoadProject();
+                // Through the busy command, as the open dialog does, so the busy layer is cleared after the load.
+                LoadProjectCommand.Execute(null);
             }
         else
         {

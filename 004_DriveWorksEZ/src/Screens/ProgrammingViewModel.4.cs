@@ -89,8 +89,8 @@ namespace DriveWorksEZ.Screens
 
                 Session.ShowBusy = true;
                 // Waits until the current project is closed (or the user answers the overwrite
-                // prompt) before ProjectInfo is replaced.
-                TryCloseProject(NotificationPopupType.ConnectionUnsavedChanges).Wait();
+                // prompt) before ProjectInfo is replaced; Cancel leaves it open and loads nothing.
+                if (!TryCloseProject(NotificationPopupType.ConnectionUnsavedChanges).Result) return;
                 // A fresh ProjectInfo means a load that throws never leaves the previous project's
                 // info in the session.
                 Session.ProjectInfo = new ProjectInfo();

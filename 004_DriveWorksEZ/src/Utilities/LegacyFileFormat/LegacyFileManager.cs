@@ -4,6 +4,7 @@ using DriveWorksEZ.Data;
 using DriveWorksEZ.Models;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Xml;
@@ -27,6 +28,12 @@ namespace DriveWorksEZ.Utilities.LegacyFileFormat
         /// </summary>
         private static Dictionary<int, int> blockIds = new Dictionary<int, int>();
 
+        /// <summary>
+        /// The name each older subroutine of the legacy file read last was loaded into (its new page's name,
+        /// "SUBn"), by which the caller keys the subroutine IDs it gives LoadPage.
+        /// </summary>
+        private static Dictionary<string, string> subroutinePageNames = new Dictionary<string, string>();
+
         public static bool IsLegacyFile(string fileName)
         {
             using (var reader = XmlReader.Create(fileName))
@@ -43,6 +50,7 @@ namespace DriveWorksEZ.Utilities.LegacyFileFormat
         {
             var root = XElement.Load(fileName);
             blockIds = root.Elements("BlockIndex").ToDictionary(b => (int)b.Attribute("Index"), b => (int)b.Attribute("Id"));
+            subroutinePageNames = new Dictionary<string, string>();
             foreach (var parameter in root.Elements("Parameter"))
             {
                 parameters[(string)parameter.Attribute("Name")] = (int)parameter.Attribute("Value");
@@ -54,6 +62,7 @@ namespace DriveWorksEZ.Utilities.LegacyFileFormat
                 {
                     DriveModel = (string)root.Attribute("DriveModel"),
                     SelectedPlatform = (string)root.Attribute("Platform"),
+                    Directory = Path.GetDirectoryName(Path.GetFullPath(fileName)),
                     Properties = new ProjectProperties
                     {
                         UserID = (string)root.Attribute("UserID"),
@@ -76,12 +85,12 @@ namespace DriveWorksEZ.Utilities.LegacyFileFormat
 
         /// <summary>
         /// Puts the blocks and links of the named older page on the page; a block calling a subroutine is found
-        /// through the subroutine's name.
+        /// through the name of the page its older subroutine was loaded into.
         /// </summary>
         public static void LoadPage(ProjectData data, string name, Page page, SynchronizedObservableCollection<TemplateBlock> templateBlocks, Dictionary<string, int> subroutineToIdMap)
         {
             var content = XElement.Parse(data.Pages.OfType<Page>().First(p => p.Name == name).SerializedDiagram);
-            LoadBlocks(content, page, templateBlocks, b => b.Attribute("Subroutine") != null ? subroutineToIdMap[(string)b.Attribute("Subroutine")] : SearchForBlock((int)b.Attribute("Index")), null);
+            LoadBlocks(content, page, templateBlocks, b => b.Attribute("Subroutine") != null ? subroutineToIdMap[subroutinePageNames[(string)b.Attribute("Subroutine")]] : SearchForBlock((int)b.Attribute("Index")), null);
         }
 
         /// <summary>
@@ -92,6 +101,7 @@ namespace DriveWorksEZ.Utilities.LegacyFileFormat
         {
             var content = XElement.Parse(data.Pages.OfType<SubroutinePage>().First(p => p.Name == name).SerializedDiagram);
             var output = subroutinePage.GetAllBlocks().First(b => b.TemplateBlock == subroutinePage.OutputBlock);
+            subroutinePageNames[name] = subroutinePage.Name;
             LoadBlocks(content, subroutinePage, templateBlocks, b => SearchForBlock((int)b.Attribute("Index")), output);
         }
 

@@ -81,6 +81,9 @@ namespace DriveWorksEZ
         {
             // Settings written without a Save of their own (as by the New Project popup) are kept too.
             Settings.Default.Save();
+            // Its state-machine thread runs once a connect was tried, with or without a project; stopped here, the
+            // process ends with its window.
+            container?.GetExportedValue<IDriveStateEngine>().Deinitialize();
             base.OnExit(e);
         }
 

@@ -331,6 +331,7 @@ namespace DriveWorksEZ.Screens
                     int nextNumber = ListManager.GetNextNumber(Pages.Where(p => p is Page).Select(p => p.Number));
                     string newPageName = ListManager.GetNextString(string.IsNullOrEmpty(name) ? $"{CultureManager.GetLocalizedString("Info_Page")} {nextNumber}" : name, names);
                     page.Name = newPageName;
+                    MarkProjectChanged();
                 }
             }
         }

@@ -257,7 +257,9 @@ namespace Compilation.Engine
 					var connection = blockGroup.Links.FirstOrDefault(l => (l.SourceBlock.Id == groupCompiledConnectors[2 * i].BlockId
 																				&& l.TargetBlock.Id == groupCompiledConnectors[2 * i + 1].BlockId
 																				&& l.SourceBlock.Number == groupCompiledConnectors[2 * i].BlockNumber
-																				&& l.TargetBlock.Number == groupCompiledConnectors[2 * i + 1].BlockNumber));
+																				&& l.TargetBlock.Number == groupCompiledConnectors[2 * i + 1].BlockNumber
+																				&& l.SourcePort.Id == groupCompiledConnectors[2 * i].PortId
+																				&& l.TargetPort.Id == groupCompiledConnectors[2 * i + 1].PortId));
 
 					if (connection != null)
 					{

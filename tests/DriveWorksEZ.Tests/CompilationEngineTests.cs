@@ -102,6 +102,21 @@ namespace DriveWorksEZ.Tests
 		}
 
 		[Fact]
+		public void CompileConnections_SourceFeedsBothInputsOfOneBlock_GivesEachLinkItsOwnConnection()
+		{
+			var in2 = Place(In2, 1);
+			var and = Place(And, 2);
+			var out2 = Place(Out2, 3);
+			var links = new[] { Link(in2, and, 31), Link(in2, and, 32), Link(and, out2) };
+			var result = NewEngine().CompileConnections(new List<BlockGroup> { new BlockGroup(1, false, new IBlock[] { in2, and, out2 }, links) }, 10, 4, 0);
+
+			Assert.True(result.Successful);
+			new DriveState.Engine.DriveStateEngine().SaveCompilationData(result, new IParameter[0]);
+			Assert.All(links, l => Assert.Single(result.CompiledConnections, c => c.Link == l));
+			Assert.All(result.CompiledConnections, c => Assert.Equal((c.Link.SourcePort.Id, c.Link.TargetPort.Id), (c.SourceConnector.PortId, c.TargetConnector.PortId)));
+		}
+
+		[Fact]
 		public void CompileConnections_ProgramTooBig_ReportsRoomOrParameters()
 		{
 			Assert.Equal(CompilationErrorType.NotEnoughRoom, NewEngine().CompileConnections(TwoPages(), 3, 4, 0).CompilationErrorType);

@@ -68,6 +68,18 @@ namespace DriveWorksEZ.Tests
 			Assert.False(engine.StartSimulation(0, 500));
 		}
 
+		[Theory]
+		[InlineData(null)]
+		[InlineData("COM99")]
+		public void Connect_UsbPortNotThere_FailsWithoutThrowing(string comPort)
+		{
+			var engine = new CommunicationEngine();
+			engine.Initialize(new ConnectionInitializationProperties { ConnectionMethod = ConnectionMethod.USB, SelectedComPort = comPort, BaudRate = 9600 });
+
+			Assert.False(engine.Connect(new ConnectionInfo(null, 1, 200)));
+			Assert.False(engine.GetIsConnected());
+		}
+
 		[Fact]
 		public void Request_DriveAnswersLate_TimesOutAndLateRepliesArePassedOver()
 		{

@@ -86,6 +86,11 @@ namespace Communication.Engine
 			unitId = (byte)connectionInfo.DeviceAddress;
 			if (properties?.ConnectionMethod == ConnectionMethod.USB)
 			{
+				if (!SerialPort.GetPortNames().Contains(properties.SelectedComPort))
+				{
+					EventLog.LogError("Connecting to the drive failed: there is no serial port {0}.", properties.SelectedComPort);
+					return false;
+				}
 				serialPort = new SerialPort(properties.SelectedComPort, properties.BaudRate) { ReadTimeout = timeout, WriteTimeout = timeout };
 				serialPort.Open();
 				stream = serialPort.BaseStream;

@@ -105,6 +105,8 @@ namespace Communication.Engine
 				}
 				else
 				{
+					if (!string.IsNullOrEmpty(properties?.DeviceIpAddress))
+						tcpClient.Client.Bind(new IPEndPoint(IPAddress.Parse(properties.DeviceIpAddress), 0));
 					tcpClient.Connect(connectionInfo.DriveIpAddress, Port);
 				}
 				stream = tcpClient.GetStream();

@@ -6,7 +6,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace DriveSimulator
 {
@@ -46,7 +45,7 @@ namespace DriveSimulator
 			}
 			listener.Start();
 			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			Task.Run(Accept);
+			new Thread(Accept) { IsBackground = true }.Start();
 		}
 
 		/// <summary>
@@ -103,13 +102,13 @@ namespace DriveSimulator
 			}
 		}
 
-		private async Task Accept()
+		private void Accept()
 		{
 			try
 			{
 				while (true)
 				{
-					var client = await listener.AcceptTcpClientAsync();
+					var client = listener.AcceptTcpClient();
 					lock (clients)
 					{
 						clients.Add(client);

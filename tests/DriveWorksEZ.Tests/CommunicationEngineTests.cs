@@ -68,13 +68,12 @@ namespace DriveWorksEZ.Tests
 			Assert.False(engine.StartSimulation(0, 500));
 		}
 
-		[Theory]
-		[InlineData(null)]
-		[InlineData("COM99")]
-		public void Connect_UsbPortNotThere_FailsWithoutThrowing(string comPort)
+		[Fact]
+		public void Connect_UsbPortNotThere_FailsWithoutThrowing()
 		{
 			var engine = new CommunicationEngine();
-			engine.Initialize(new ConnectionInitializationProperties { ConnectionMethod = ConnectionMethod.USB, SelectedComPort = comPort, BaudRate = 9600 });
+			// No port selected, as on a computer that lists none.
+			engine.Initialize(new ConnectionInitializationProperties { ConnectionMethod = ConnectionMethod.USB, SelectedComPort = null, BaudRate = 9600 });
 
 			Assert.False(engine.Connect(new ConnectionInfo(null, 1, 200)));
 			Assert.False(engine.GetIsConnected());

@@ -188,9 +188,8 @@ namespace Compilation.Engine
 		{
 			// Returns null when the connector's parameter is the last id in the list, or when it
 			// is the last but one and the list is empty. An empty connector list yields a null
-			// argument here, so the ParameterId lookup throws; callers must have compiled at least
-			// one connector.
-			return connectionParameterIds.ElementAtOrDefault(connectionParameterIds.IndexOf(compiledConnector.ParameterId) + 1);
+			// argument here, and the first id is returned.
+			return connectionParameterIds.ElementAtOrDefault(connectionParameterIds.IndexOf(compiledConnector?.ParameterId) + 1);
 		}
 
 		public UploadedProgram Decompile(List<UploadedConnector> connectors, List<SubroutinePortInfo> availableSubroutines)
@@ -584,20 +583,26 @@ namespace Compilation.Engine
 
 			if (compilerMode > 0)
 				orderedOutputs = orderedOutputs.ThenBy(b => b.Position.X);
+			var deferredChains = new List<List<Block>>();
 			// currently putting most resources towards code density, eventually this loop can be used to sort into chains by optimum connection ranges.
 			foreach (var output in orderedOutputs)
 			{
 				var inputChain = new List<Block> { output };
 				var operChain = BuildBlockChain(output, new List<Block>(), compilerMode);
 				// A null chain is only returned when compilerMode is above zero. That output is
-				// then left out of compilation entirely.
+				// then processed after all the others, where their chains have not reached it yet.
 				if (operChain != null)
 				{
 					inputChain.AddRange(operChain);
 					result.Add(inputChain);
 				}
+				else
+				{
+					deferredChains.Add(inputChain);
+				}
 			}
 
+			result.AddRange(deferredChains);
 			return result;
 		}
 

@@ -17,6 +17,8 @@ namespace DriveWorksEZ.Tests
 		private static readonly TestBlock And = Template(3, "AND", false, In(31, 1, 0x201), In(32, 2, 0x202), Out(33, 0x301));
 		private static readonly TestBlock Out1 = Template(4, "OUT", true, In(41, 1, 0x401));
 		private static readonly TestBlock Out2 = Template(5, "OUT2", false, In(51, 1, 0x402));
+		private static readonly TestBlock Not = Template(6, "NOT", false, In(61, 1, 0x203), Out(62, 0x302));
+		private static readonly TestBlock Out3 = Template(7, "OUT3", false, In(71, 1, 0x403), In(72, 2, 0x404));
 
 		// Subroutine 1: its block on a page reads the register, its routine output writes it.
 		private static readonly TestBlock Sub = Template(-1, "SUB1", false, Out(-12, 0x502));
@@ -44,7 +46,7 @@ namespace DriveWorksEZ.Tests
 		private static CompilationEngine NewEngine(int parameterCount = 20)
 		{
 			var engine = new CompilationEngine();
-			engine.Initialize(new IBlock[] { In1, In2, And, Out1, Out2 }, Registers, Enumerable.Range(1, parameterCount).Select(i => "P" + i));
+			engine.Initialize(new IBlock[] { In1, In2, And, Out1, Out2, Not, Out3 }, Registers, Enumerable.Range(1, parameterCount).Select(i => "P" + i));
 			return engine;
 		}
 
@@ -114,6 +116,25 @@ namespace DriveWorksEZ.Tests
 			new DriveState.Engine.DriveStateEngine().SaveCompilationData(result, new IParameter[0]);
 			Assert.All(links, l => Assert.Single(result.CompiledConnections, c => c.Link == l));
 			Assert.All(result.CompiledConnections, c => Assert.Equal((c.Link.SourcePort.Id, c.Link.TargetPort.Id), (c.SourceConnector.PortId, c.TargetConnector.PortId)));
+		}
+
+		[Fact]
+		public void CompileConnections_CompilerModeOne_CompilesOutputFedByOperationBlockThatFeedsAnotherOne()
+		{
+			// NOT feeds OUT3 directly and feeds AND as well, so OUT3's chain is built after the others.
+			var in2 = Place(In2, 1);
+			var not = Place(Not, 2);
+			var and = Place(And, 3);
+			var out3 = Place(Out3, 4);
+			var page = new BlockGroup(2, false, new IBlock[] { in2, not, and, out3 },
+				new[] { Link(in2, not), Link(not, and, 31), Link(in2, and, 32), Link(not, out3, 71), Link(and, out3, 72) });
+
+			var alone = NewEngine().CompileConnections(new List<BlockGroup> { page }, 10, 4, 1);
+			var withOtherPage = NewEngine().CompileConnections(new List<BlockGroup> { TwoPages()[0], page }, 10, 4, 1);
+
+			Assert.Equal(5, alone.CompiledConnections.Count);
+			Assert.Equal("P11", alone.NextAvailableRegister);
+			Assert.Equal(6, withOtherPage.CompiledConnections.Count);
 		}
 
 		[Fact]

@@ -781,7 +781,11 @@ namespace DriveState.Engine
                             return;
                     }
                 }
-                // On a failed read, value is 0 and that 0 is still stored.
+                else
+                {
+                    // A failed read leaves the parameter unchanged.
+                    return;
+                }
                 ParameterEngine.SetParameterValue(parameter.Name, value);
                 parameter.CurrentValue = value;
             }
@@ -990,9 +994,7 @@ namespace DriveState.Engine
                 return DownloadResult.ConnectionParamError;
             }
 
-            // This is invoked without a null check, unlike the other stage events. With no
-            // subscriber it throws.
-            DownloadDescriptionChanged(this, DownloadStage.Program);
+            DownloadDescriptionChanged?.Invoke(this, DownloadStage.Program);
             // Write the new program to the drive
             if (!WriteProgramId())
             {
@@ -1638,15 +1640,16 @@ namespace DriveState.Engine
                         // Done to get data in correct order, compared to drive internal structure
                         messageStorage = messageStorage.Concat(valueInBytes.Reverse()).ToArray();
                     }
-                    // The result of each group write is ignored, so a failed block still reports
-                    // success.
-                    WriteContinuousRegisterValues(group.StartAddress, (uint)messageStorage.Length, true, messageStorage);
+                    // A failed block write fails the whole write.
+                    if (!WriteContinuousRegisterValues(group.StartAddress, (uint)messageStorage.Length, true, messageStorage))
+                    {
+                        return false;
+                    }
                     EventHelper.FireEvent(this, DownloadProgressChanged, (1.0 / registerGroups.Count) * downloadProgressFraction);
                 }
 
                 // NOTE: Termination register must be the last value in the list to align with compiled programs on the drive
-                WriteTerminationParameters();
-                return true;
+                return WriteTerminationParameters();
             }
             return false;
         }
@@ -1658,7 +1661,6 @@ namespace DriveState.Engine
                 // Write termination parameter last
                 var lastConnectionParameter = ConnectionParameters.OrderBy(c => c.ConnectionNumber).Last();
                 var connectionParamterInfo = ParameterEngine.GetParameterInfo(lastConnectionParameter.ParameterId);
-                // The termination write result is not checked by the caller.
                 if (WriteParameterValue(connectionParamterInfo.RegisterNumber + 1, true, 0) !=
                     WriteParameterResult.Success
                     || WriteParameterValue(connectionParamterInfo.RegisterNumber + 2, true, 0) !=
@@ -1695,7 +1697,7 @@ namespace DriveState.Engine
         {
             if (CompiledCheckSum != null)
             {
-                WriteContinuousRegisterValues(StatusRegisters["CHKSUM"].RegisterNumber, DriveModel.ChecksumLength, true, TruncateChecksum());
+                return WriteContinuousRegisterValues(StatusRegisters["CHKSUM"].RegisterNumber, DriveModel.ChecksumLength, true, TruncateChecksum());
             }
             return true;
         }

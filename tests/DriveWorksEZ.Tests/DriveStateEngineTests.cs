@@ -55,7 +55,6 @@ namespace DriveWorksEZ.Tests
 			}
 			engine.Initialize(model, status);
 			engine.NotificationPopupEvent += (sender, type) => popups.Add(type);
-			engine.DownloadDescriptionChanged += (sender, stage) => { };
 			engine.SetSoftwareId(77);
 			engine.SetUserId(12345678);
 			engine.SetScanTime(4);
@@ -178,6 +177,10 @@ namespace DriveWorksEZ.Tests
 			Assert.Equal(DownloadResult.RelatedParamMismatch, engine.Download(DownloadOption.ConnectionHeaderOnly, false));
 			Assert.Equal(DownloadResult.Success, engine.Download(DownloadOption.UploadOnly, false));
 			Assert.Equal(3, inversion.CurrentValue);
+
+			// A drive that no longer answers fails the download at the connection parameters.
+			communication.Disconnect();
+			Assert.Equal(DownloadResult.ConnectionParamError, engine.Download(DownloadOption.All, true));
 		}
 
 		[Fact]
@@ -230,6 +233,12 @@ namespace DriveWorksEZ.Tests
 			Write(decel, (ushort)(decel.MaxValue + 1));
 			Assert.False(engine.UploadRelatedParameters());
 			Assert.Equal(300, parameters.GetParameterInfo("C1-02").CurrentValue);
+
+			// A sync whose read fails keeps the value.
+			communication.Disconnect();
+			engine.SyncParameterValue(accel);
+			Assert.Equal(250, accel.CurrentValue);
+			Assert.Equal(250, parameters.GetParameterInfo("C1-01").CurrentValue);
 		}
 
 		[Fact]

@@ -251,7 +251,7 @@ namespace DriveWorksEZ.Popups
                 // the path the user agreed to create.
                 System.IO.Directory.CreateDirectory(ProjectInfo.Directory);
             }
-            catch (System.IO.IOException)
+            catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException)
             {
                 MainWindowViewModel?.ShowNotificationPopup(Base.NotificationPopupType.CreateDirectoryFailed);
                 return;

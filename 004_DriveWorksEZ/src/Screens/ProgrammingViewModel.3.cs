@@ -308,7 +308,7 @@ namespace DriveWorksEZ.Screens
             {
                 // The combined path is discarded. The call only serves to throw ArgumentException
                 // when directory or name holds invalid path characters.
-                Path.Combine(Session.ProjectInfo.Directory, Session.ProjectInfo.Name + ".Q2DProj");
+                Path.Combine(projectInfo.Directory, projectInfo.Name + ".Q2DProj");
             }
             catch (ArgumentException)
             {
@@ -316,7 +316,7 @@ namespace DriveWorksEZ.Screens
             }
 
             // On an invalid name or path nothing is saved and only the popup is shown.
-            if (validPathcheck || Session.ProjectInfo.Name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+            if (validPathcheck || projectInfo.Name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
             {
                 MainWindowViewModel?.ShowNotificationPopup(NotificationPopupType.ProjectInfo_ProjectNameFlagError);
                 return;

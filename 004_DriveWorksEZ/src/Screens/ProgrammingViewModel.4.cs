@@ -82,9 +82,9 @@ namespace DriveWorksEZ.Screens
 
         public void LoadProject()
         {
+            if (_IsLoadingProject) return; //Prevents LoadProject from being called more than once
             try
             {
-                if (_IsLoadingProject) return; //Prevents LoadProject from being called more than once
                 _IsLoadingProject = true;
 
                 Session.ShowBusy = true;

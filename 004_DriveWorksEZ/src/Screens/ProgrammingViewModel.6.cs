@@ -196,6 +196,10 @@ namespace DriveWorksEZ.Screens
             // Only the active diagram's undo service is searched. Matches from both stacks are
             // collected first, so RemoveCommand never changes a stack while it is being
             // enumerated.
+            if (ActiveBlockDiagram == null)
+            {
+                return;
+            }
             IUndoRedoService undoRedoService = ActiveBlockDiagram.UndoRedoService;
             var commandsToRemove = new List<ICommand>();
 

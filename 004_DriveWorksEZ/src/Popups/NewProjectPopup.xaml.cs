@@ -70,9 +70,9 @@ namespace DriveWorksEZ.Popups
                 SetProperty(ref _DriveModel, value);
                 ProjectInfo.DriveModel = value;
                 // Selecting a model replaces the platform list and picks the highest platform by
-                // string order, so an empty list makes Max throw.
+                // number; an empty list gives no platform.
                 DriveModelPlatforms = Session.PlatformCollection[value];
-                ProjectInfo.SelectedPlatform = DriveModelPlatforms.Max();
+                ProjectInfo.SelectedPlatform = DriveModelPlatforms.MaxBy(int.Parse);
             }
         }
 
@@ -176,7 +176,7 @@ namespace DriveWorksEZ.Popups
             // Repeats what the DriveModel setter already did, using the model stored on
             // ProjectInfo.
             DriveModelPlatforms = Session.PlatformCollection[ProjectInfo.DriveModel];
-            ProjectInfo.SelectedPlatform = DriveModelPlatforms.Max();
+            ProjectInfo.SelectedPlatform = DriveModelPlatforms.MaxBy(int.Parse);
         }
 
         /// <summary>

@@ -200,7 +200,7 @@ namespace DriveWorksEZ.Screens
             // kept.
             Session.PlatformCollection.TryGetValue(CommunicationSetupViewModel.DriveSeries, out var validPlatforms); // try to obtain valid platforms list, if fails use previously selected platform
 
-            CommunicationSetupViewModel.Platform = validPlatforms?.Max() ?? CommunicationSetupViewModel.Platform;   // get latest valid platform
+            CommunicationSetupViewModel.Platform = validPlatforms?.MaxBy(int.Parse) ?? CommunicationSetupViewModel.Platform;   // get latest valid platform
         }
 
         private void SelectSupportedConnectionPlatform()

@@ -391,7 +391,7 @@ namespace DriveWorksEZ.Screens {
         }
 
         public bool StopMonitorActive {
-            get => _MonitorActive;
+            get => _StopMonitorActive;
             set {
                 // Turning this on also clears the monitor flag directly on the field, so no change
                 // notification is raised for MonitorActive.

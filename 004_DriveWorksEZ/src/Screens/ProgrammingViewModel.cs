@@ -451,7 +451,7 @@ namespace DriveWorksEZ.Screens {
                 // No drive engine gives -1 available, and a drive reporting 0 also gives 0 usage.
                 // The result is a fraction, not a percent. With 30 used, 200 supported by the
                 // drive and 150 allowed, usage is 30 / min(200, 150) = 0.2.
-                if (numberOfAvailableParameters <= 0)
+                if (numberOfAvailableParameters <= 0 || MaxAllowedConnections <= 0)
                     return 0;
                 return numberOfUsedParameters / Math.Min(numberOfAvailableParameters, MaxAllowedConnections);
             }

@@ -441,23 +441,28 @@ namespace DriveWorksEZ.Screens
                // connection handlers collect the pasted items into the per-diagram lists while it
                // is set, and AddDeserializedData then adds them to the GraphSource.
                activePage.GraphSource.IsDeserializing = true;
-               diagram.CustomPaste();
+               try
+               {
+                  diagram.CustomPaste();
 
-               // CustomPaste has just pushed its own command, so the newest entry on the undo
-               // stack is taken as the paste and removed. This relies on CustomPaste adding
-               // exactly one command; First() throws on an empty stack, and that exception lands
-               // in the catch below.
-               var command = diagram.UndoRedoService.UndoStack.ToList().First();
-               // Remove the paste command from the undo stack. The deserialized data is added
-               // to the Graph Source below through an undoable command of its own.
-               diagram.UndoRedoService.RemoveCommand(command);
-
-               // The flag is reset and the handlers are detached before AddDeserializedData runs.
-               // Otherwise later diagram events would keep filling the lists while they are being
-               // read.
-               activePage.GraphSource.IsDeserializing = false;
-               diagram.ShapeDeserialized -= Diagram_ShapeDeserialized;
-               diagram.ConnectionDeserialized -= Diagram_ConnectionDeserialized;
+                  // CustomPaste has just pushed its own command, so the newest entry on the undo
+                  // stack is taken as the paste and removed. This relies on CustomPaste adding
+                  // exactly one command; First() throws on an empty stack, and that exception lands
+                  // in the catch below.
+                  var command = diagram.UndoRedoService.UndoStack.ToList().First();
+                  // Remove the paste command from the undo stack. The deserialized data is added
+                  // to the Graph Source below through an undoable command of its own.
+                  diagram.UndoRedoService.RemoveCommand(command);
+               }
+               finally
+               {
+                  // The flag is reset and the handlers are detached before AddDeserializedData runs.
+                  // Otherwise later diagram events would keep filling the lists while they are being
+                  // read.
+                  activePage.GraphSource.IsDeserializing = false;
+                  diagram.ShapeDeserialized -= Diagram_ShapeDeserialized;
+                  diagram.ConnectionDeserialized -= Diagram_ConnectionDeserialized;
+               }
 
                // clear the selection due to a bug encountered on canvas with the drawing of connections on the newly added nodes.
                (GetActiveDiagram().ServiceLocator.GetService<ISelectionService<IDiagramItem>>() as SelectionService)?.ClearSelection();

@@ -550,6 +550,7 @@ namespace DriveWorksEZ.Screens
                 var projInfo = GetProjectInfo();
                 if (projInfo is null)
                 {
+                    MonitorActive = monitor;
                     return;
                 }
 
@@ -562,6 +563,7 @@ namespace DriveWorksEZ.Screens
                 if (Directory.Exists(projectPath))
                 {
                     Notify(NotificationPopupType.ProjectSaveFailed_DirectoryExists);
+                    MonitorActive = monitor;
                     return;
                 }
 

@@ -522,7 +522,7 @@ namespace DriveWorksEZ.Screens
                             return null;
                         }
                     }
-                    projProps.PublicMessageAlreadyDisplayed = false;
+                    projProps.PublicMessageAlreadyDisplayed = true;
                 }
 
             }

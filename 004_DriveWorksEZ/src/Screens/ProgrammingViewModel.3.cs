@@ -649,7 +649,7 @@ namespace DriveWorksEZ.Screens
                 // and "Clone" it by setting the correct TemplateBlock property in pageBlock
                 // Then find all links
 
-                Parallel.ForEach(page.GetAllBlocks().ToList(), (block) =>
+                foreach (var block in page.GetAllBlocks().ToList())
                     {
                         // The match is by BlockId. A block with no match in the new drive keeps
                         // its old template and ports.
@@ -681,7 +681,7 @@ namespace DriveWorksEZ.Screens
                                 }
                             }
                         }
-                    });
+                    }
             }
         }
 

@@ -672,12 +672,12 @@ namespace DriveWorksEZ.Screens
                                 {
                                     // Ports are remapped by Value. If the new template has no port
                                     // with that value, the link's port becomes null.
-                                    connection.SourcePort = correctTemplateBlock.OutputPorts.FirstOrDefault(op => op.Value == connection.SourcePort.Value);
+                                    connection.SourcePort = correctTemplateBlock.OutputPorts.FirstOrDefault(op => op.Value == connection.SourcePort?.Value);
                                 }
 
                                 if (connection.Target.TemplateBlock == correctTemplateBlock)
                                 {
-                                    connection.TargetPort = correctTemplateBlock.InputPorts.FirstOrDefault(ip => ip.Value == connection.TargetPort.Value);
+                                    connection.TargetPort = correctTemplateBlock.InputPorts.FirstOrDefault(ip => ip.Value == connection.TargetPort?.Value);
                                 }
                             }
                         }

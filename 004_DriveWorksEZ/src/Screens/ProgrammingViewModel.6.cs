@@ -482,9 +482,9 @@ namespace DriveWorksEZ.Screens
             }
 
             double value;
-            // Only digits and dots are kept before parsing. If parsing fails, value stays 0, so
-            // the result is 0.
-            double.TryParse(Regex.Replace(liveData ?? string.Empty, "[^0-9.]", ""), out value);
+            // Only digits, dots and the minus sign are kept before parsing. If parsing fails, value
+            // stays 0, so the result is 0.
+            double.TryParse(Regex.Replace(liveData ?? string.Empty, "[^0-9.-]", ""), out value);
 
             return value * 100;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -483,8 +484,9 @@ namespace DriveWorksEZ.Screens
 
             double value;
             // Only digits, dots and the minus sign are kept before parsing. If parsing fails, value
-            // stays 0, so the result is 0.
-            double.TryParse(Regex.Replace(liveData ?? string.Empty, "[^0-9.-]", ""), out value);
+            // stays 0, so the result is 0. The dot is read as the decimal point, as the drive
+            // engine writes it, whatever the computer's culture.
+            double.TryParse(Regex.Replace(liveData ?? string.Empty, "[^0-9.-]", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
             return value * 100;
         }

@@ -184,7 +184,7 @@ namespace DriveWorksEZ.Popups
         /// </summary>
         private void BrowseForDirectory()
         {
-            System.Windows.Forms.FolderBrowserDialog f = new System.Windows.Forms.FolderBrowserDialog() { SelectedPath = ProjectInfo.Directory };
+            using System.Windows.Forms.FolderBrowserDialog f = new System.Windows.Forms.FolderBrowserDialog() { SelectedPath = ProjectInfo.Directory };
             if (f.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 ProjectInfo.Directory = f.SelectedPath;

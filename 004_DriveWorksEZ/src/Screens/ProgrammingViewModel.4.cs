@@ -481,6 +481,7 @@ namespace DriveWorksEZ.Screens
 
             // Localization
             Session.LanguageChanged -= Session_LanguageChanged;
+            _UpdateEngine.DownloadProgressUpdated -= UpdateAutoUpdateProgress;
 
             MainWindowViewModel.RecievedFileToOpen -= OnExternalFileRecieved;
         }

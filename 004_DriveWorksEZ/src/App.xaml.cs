@@ -34,7 +34,7 @@ namespace DriveWorksEZ
             base.OnStartup(e);
 
             // A project file opened while the program runs goes to the running program.
-            var projectFile = e.Args.FirstOrDefault(a => File.Exists(a) && Path.GetExtension(a) == ".Q2DProj");
+            var projectFile = e.Args.FirstOrDefault(a => File.Exists(a) && string.Equals(Path.GetExtension(a), ".Q2DProj", StringComparison.OrdinalIgnoreCase));
             if (projectFile != null && HandOverToRunningProgram(projectFile))
             {
                 Shutdown();

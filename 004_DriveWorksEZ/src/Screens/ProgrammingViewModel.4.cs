@@ -422,7 +422,7 @@ namespace DriveWorksEZ.Screens
             try
             {
                 // Open Project via arguments
-                var projFilePath = Environment.GetCommandLineArgs().FirstOrDefault(c => File.Exists(c) && Path.GetExtension(c) == ".Q2DProj");
+                var projFilePath = Environment.GetCommandLineArgs().FirstOrDefault(c => File.Exists(c) && string.Equals(Path.GetExtension(c), ".Q2DProj", StringComparison.OrdinalIgnoreCase));
                 if (projFilePath != null)
                 {
                     // The file dialog path is not taken here, so the database and platform lists

@@ -1055,8 +1055,8 @@ namespace DriveWorksEZ.Screens
                }
             }
 
-            page.IsItemSelected = e.AddedItems.Count > 0;
-            page.SelectedBlock = suitableItem;
+            page.IsItemSelected = ((BlockDiagram)sender).SelectedItems.Any();
+            page.SelectedBlock = suitableItem ?? ((BlockDiagram)sender).SelectedItems.OfType<BlockModel>().FirstOrDefault();
          }
       }
 

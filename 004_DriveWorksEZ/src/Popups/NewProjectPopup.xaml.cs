@@ -70,9 +70,9 @@ namespace DriveWorksEZ.Popups
                 SetProperty(ref _DriveModel, value);
                 ProjectInfo.DriveModel = value;
                 // Selecting a model replaces the platform list and picks the highest platform by
-                // string order, so an empty list makes Max throw.
+                // number; an empty list gives no platform.
                 DriveModelPlatforms = Session.PlatformCollection[value];
-                ProjectInfo.SelectedPlatform = DriveModelPlatforms.Max();
+                ProjectInfo.SelectedPlatform = DriveModelPlatforms.MaxBy(int.Parse);
             }
         }
 
@@ -176,7 +176,7 @@ namespace DriveWorksEZ.Popups
             // Repeats what the DriveModel setter already did, using the model stored on
             // ProjectInfo.
             DriveModelPlatforms = Session.PlatformCollection[ProjectInfo.DriveModel];
-            ProjectInfo.SelectedPlatform = DriveModelPlatforms.Max();
+            ProjectInfo.SelectedPlatform = DriveModelPlatforms.MaxBy(int.Parse);
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace DriveWorksEZ.Popups
         /// </summary>
         private void BrowseForDirectory()
         {
-            System.Windows.Forms.FolderBrowserDialog f = new System.Windows.Forms.FolderBrowserDialog() { SelectedPath = ProjectInfo.Directory };
+            using System.Windows.Forms.FolderBrowserDialog f = new System.Windows.Forms.FolderBrowserDialog() { SelectedPath = ProjectInfo.Directory };
             if (f.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 ProjectInfo.Directory = f.SelectedPath;
@@ -251,7 +251,7 @@ namespace DriveWorksEZ.Popups
                 // the path the user agreed to create.
                 System.IO.Directory.CreateDirectory(ProjectInfo.Directory);
             }
-            catch (System.IO.IOException)
+            catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException)
             {
                 MainWindowViewModel?.ShowNotificationPopup(Base.NotificationPopupType.CreateDirectoryFailed);
                 return;

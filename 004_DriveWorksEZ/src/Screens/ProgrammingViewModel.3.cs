@@ -308,7 +308,7 @@ namespace DriveWorksEZ.Screens
             {
                 // The combined path is discarded. The call only serves to throw ArgumentException
                 // when directory or name holds invalid path characters.
-                Path.Combine(Session.ProjectInfo.Directory, Session.ProjectInfo.Name + ".Q2DProj");
+                Path.Combine(projectInfo.Directory, projectInfo.Name + ".Q2DProj");
             }
             catch (ArgumentException)
             {
@@ -316,7 +316,7 @@ namespace DriveWorksEZ.Screens
             }
 
             // On an invalid name or path nothing is saved and only the popup is shown.
-            if (validPathcheck || Session.ProjectInfo.Name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+            if (validPathcheck || projectInfo.Name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
             {
                 MainWindowViewModel?.ShowNotificationPopup(NotificationPopupType.ProjectInfo_ProjectNameFlagError);
                 return;
@@ -649,7 +649,7 @@ namespace DriveWorksEZ.Screens
                 // and "Clone" it by setting the correct TemplateBlock property in pageBlock
                 // Then find all links
 
-                Parallel.ForEach(page.GetAllBlocks().ToList(), (block) =>
+                foreach (var block in page.GetAllBlocks().ToList())
                     {
                         // The match is by BlockId. A block with no match in the new drive keeps
                         // its old template and ports.
@@ -672,16 +672,16 @@ namespace DriveWorksEZ.Screens
                                 {
                                     // Ports are remapped by Value. If the new template has no port
                                     // with that value, the link's port becomes null.
-                                    connection.SourcePort = correctTemplateBlock.OutputPorts.FirstOrDefault(op => op.Value == connection.SourcePort.Value);
+                                    connection.SourcePort = correctTemplateBlock.OutputPorts.FirstOrDefault(op => op.Value == connection.SourcePort?.Value);
                                 }
 
                                 if (connection.Target.TemplateBlock == correctTemplateBlock)
                                 {
-                                    connection.TargetPort = correctTemplateBlock.InputPorts.FirstOrDefault(ip => ip.Value == connection.TargetPort.Value);
+                                    connection.TargetPort = correctTemplateBlock.InputPorts.FirstOrDefault(ip => ip.Value == connection.TargetPort?.Value);
                                 }
                             }
                         }
-                    });
+                    }
             }
         }
 

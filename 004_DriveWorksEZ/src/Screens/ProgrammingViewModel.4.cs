@@ -82,9 +82,9 @@ namespace DriveWorksEZ.Screens
 
         public void LoadProject()
         {
+            if (_IsLoadingProject) return; //Prevents LoadProject from being called more than once
             try
             {
-                if (_IsLoadingProject) return; //Prevents LoadProject from being called more than once
                 _IsLoadingProject = true;
 
                 Session.ShowBusy = true;
@@ -422,7 +422,7 @@ namespace DriveWorksEZ.Screens
             try
             {
                 // Open Project via arguments
-                var projFilePath = Environment.GetCommandLineArgs().FirstOrDefault(c => File.Exists(c) && Path.GetExtension(c) == ".Q2DProj");
+                var projFilePath = Environment.GetCommandLineArgs().FirstOrDefault(c => File.Exists(c) && string.Equals(Path.GetExtension(c), ".Q2DProj", StringComparison.OrdinalIgnoreCase));
                 if (projFilePath != null)
                 {
                     // The file dialog path is not taken here, so the database and platform lists
@@ -481,6 +481,7 @@ namespace DriveWorksEZ.Screens
 
             // Localization
             Session.LanguageChanged -= Session_LanguageChanged;
+            _UpdateEngine.DownloadProgressUpdated -= UpdateAutoUpdateProgress;
 
             MainWindowViewModel.RecievedFileToOpen -= OnExternalFileRecieved;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -196,6 +197,10 @@ namespace DriveWorksEZ.Screens
             // Only the active diagram's undo service is searched. Matches from both stacks are
             // collected first, so RemoveCommand never changes a stack while it is being
             // enumerated.
+            if (ActiveBlockDiagram == null)
+            {
+                return;
+            }
             IUndoRedoService undoRedoService = ActiveBlockDiagram.UndoRedoService;
             var commandsToRemove = new List<ICommand>();
 
@@ -478,9 +483,10 @@ namespace DriveWorksEZ.Screens
             }
 
             double value;
-            // Only digits and dots are kept before parsing. If parsing fails, value stays 0, so
-            // the result is 0.
-            double.TryParse(Regex.Replace(liveData ?? string.Empty, "[^0-9.]", ""), out value);
+            // Only digits, dots and the minus sign are kept before parsing. If parsing fails, value
+            // stays 0, so the result is 0. The dot is read as the decimal point, as the drive
+            // engine writes it, whatever the computer's culture.
+            double.TryParse(Regex.Replace(liveData ?? string.Empty, "[^0-9.-]", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 
             return value * 100;
         }

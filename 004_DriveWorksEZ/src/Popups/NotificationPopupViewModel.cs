@@ -346,7 +346,7 @@ namespace DriveWorksEZ.Popups
 
                 case NotificationPopupType.MonitorDifferentProgramDetected:
                     TwoButtonPopup(CultureManager.GetLocalizedString("Notify_Header_DifferentProgramDetected"),
-                                   CultureManager.GetLocalizedString("Notify_Body_DifferentProgramDetected"),
+                                   CultureManager.GetLocalizedString("Notify_Body_DifferentProgramDetectedForMonitoring"),
                                    CultureManager.GetLocalizedString("GeneralText_No"), RespondNo,
                                    CultureManager.GetLocalizedString("GeneralText_Yes"), RespondYes);
                     break;
@@ -354,7 +354,7 @@ namespace DriveWorksEZ.Popups
                 // key. Both raise Yes or No.
                 case NotificationPopupType.DownloadDifferentProgramDetected:
                     TwoButtonPopup(CultureManager.GetLocalizedString("Notify_Header_DifferentProgramDetected"),
-                                   CultureManager.GetLocalizedString("Notify_Body_DifferentProgramDetectedForMonitoring"),
+                                   CultureManager.GetLocalizedString("Notify_Body_DifferentProgramDetected"),
                                    CultureManager.GetLocalizedString("GeneralText_No"), RespondNo,
                                    CultureManager.GetLocalizedString("GeneralText_Yes"), RespondYes);
                     break;

@@ -498,7 +498,7 @@ namespace DriveWorksEZ.Screens
         /// </summary>
         private void On_DriveStateEngine_DifferentProgramDetected(object sender, EventArgs e)
         {
-            PromptAndRun(NotificationPopupType.MonitorDifferentProgramDetected, answer => answer == MessageBoxResult.Yes ? DownloadProgramOverwriteCommand : null);
+            PromptAndRun(NotificationPopupType.DownloadDifferentProgramDetected, answer => answer == MessageBoxResult.Yes ? DownloadProgramOverwriteCommand : null);
         }
 
         /// <summary>
@@ -506,7 +506,7 @@ namespace DriveWorksEZ.Screens
         /// </summary>
         private void On_DriveStateEngine_DifferentProgramDetectedForMonitoring(object sender, EventArgs e)
         {
-            PromptAndRun(NotificationPopupType.DownloadDifferentProgramDetected, answer => answer == MessageBoxResult.Yes ? DownloadCommand : null);
+            PromptAndRun(NotificationPopupType.MonitorDifferentProgramDetected, answer => answer == MessageBoxResult.Yes ? DownloadCommand : null);
         }
 
         /// <summary>

@@ -194,13 +194,13 @@ namespace DriveWorksEZ.Screens
 
         private void RemoveBlockFromUndoRedoStack(SubroutineTemplateBlock correspondingTemplateBlock)
         {
-            // Only the active diagram's undo service is searched. Matches from both stacks are
-            // collected first, so RemoveCommand never changes a stack while it is being
-            // enumerated.
             if (ActiveBlockDiagram == null)
             {
                 return;
             }
+            // Only the active diagram's undo service is searched. Matches from both stacks are
+            // collected first, so RemoveCommand never changes a stack while it is being
+            // enumerated.
             IUndoRedoService undoRedoService = ActiveBlockDiagram.UndoRedoService;
             var commandsToRemove = new List<ICommand>();
 
